@@ -1,0 +1,29 @@
+using System;
+using System.Windows;
+using System.ComponentModel;
+
+namespace SeadragonDeepZoom
+{
+    /// <summary>
+    /// Converts a string into a <see cref="DeepZoomImageTileSource"/>
+    /// </summary>
+    public class UriFromStringTypeConverter : TypeConverter
+    {
+        /// <summary>
+        /// Creates a new instance for a <see cref="UriFromStringTypeConverter"/>
+        /// </summary>
+        public UriFromStringTypeConverter() { }
+
+        public override object ConvertFrom(ITypeDescriptorContext context,
+                                           System.Globalization.CultureInfo culture,
+                                           object value)
+        {
+            if (value is string)
+            {
+                return new DeepZoomImageTileSource(new Uri((string)value));
+            }
+
+            return base.ConvertFrom(context, culture, value);
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace WelteRio.Player.Platform
+{
+    internal sealed class DesignerSerializationVisibilityAttribute : Attribute
+    {
+        public DesignerSerializationVisibilityAttribute(DesignerSerializationVisibility visibility)
+        {
+        }
+    }
+}

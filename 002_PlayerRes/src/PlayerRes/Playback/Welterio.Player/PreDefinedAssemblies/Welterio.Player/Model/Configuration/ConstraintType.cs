@@ -1,0 +1,9 @@
+namespace WelteRio.Player.Model.Configuration
+{
+    public enum ConstraintType
+    {
+        GreaterThan,
+        LessThan,
+        Equal
+    }
+}

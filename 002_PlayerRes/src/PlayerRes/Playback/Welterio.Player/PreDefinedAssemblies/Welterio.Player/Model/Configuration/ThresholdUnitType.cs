@@ -1,0 +1,8 @@
+namespace WelteRio.Player.Model.Configuration
+{
+    public enum ThresholdUnitType
+    {
+        Percents,
+        Pixels
+    }
+}

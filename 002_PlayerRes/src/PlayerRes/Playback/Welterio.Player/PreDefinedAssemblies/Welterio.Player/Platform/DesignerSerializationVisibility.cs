@@ -1,0 +1,9 @@
+namespace WelteRio.Player.Platform
+{
+    internal enum DesignerSerializationVisibility
+    {
+        Content,
+        Hidden,
+        Visible
+    }
+}

@@ -1,0 +1,8 @@
+namespace WelteRio.Player.View
+{
+    public enum UserAction
+    {
+        MouseButton,
+        MouseWheel
+    }
+}

@@ -1,0 +1,36 @@
+using System;
+using System.Collections.Generic;
+
+namespace WelteRio.Player.Model
+{
+  [System.Windows.Markup.ContentProperty("Configuration")]
+  public sealed class Ad
+  {
+    private readonly static Version XAML_FORMAT_VERSION = new Version(1, 0, 0, 1);
+
+    public static string VersionHeader
+    {
+      get { return String.Format("XAML Format v{0}", XAML_FORMAT_VERSION); }
+    }
+
+    public MsiData MsiData { get; set; }
+    public AdItems AdItems { get; private set; }
+    public Configuration.ConfigObjects Configuration { get; private set; }
+
+    #region Parsing
+
+    public Ad()
+    {
+      MsiData = new MsiData();
+      AdItems = new AdItems();
+      Configuration = new Configuration.ConfigObjects();
+    }
+
+    public static Ad FromXaml(string xaml, IDictionary<string, string> initParams)
+    {
+      return null;
+    }
+
+    #endregion
+  }
+}

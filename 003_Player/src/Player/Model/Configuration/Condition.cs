@@ -1,0 +1,40 @@
+using System.ComponentModel;
+using System.Windows.Markup;
+using WelteRio.Player.Platform;
+
+namespace WelteRio.Player.Model.Configuration
+{
+  public abstract class Condition : ConfigObject
+  {
+    internal abstract bool Evaluate(object target, ActionContext context);
+  }
+
+  [ContentProperty("Children")]
+  public class ConditionsGroup : Condition
+  {
+    public ConditionsGroup()
+    {
+      Children = new XamlCollection<Condition>();
+    }
+
+    [DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
+    public XamlCollection<Condition> Children { get; private set; }
+
+    internal override bool Evaluate(object target, ActionContext context)
+    {
+      // to be overridden
+      return false;
+    }
+  }
+
+  [ContentProperty("Child")]
+  public class ConditionDecorator : Condition
+  {
+    public Condition Child { get; set; }
+
+    internal override bool Evaluate(object target, ActionContext context)
+    {
+      return Child != null ? Child.Evaluate(target, context) : false; 
+    }
+  }
+}

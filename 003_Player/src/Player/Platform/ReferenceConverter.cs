@@ -1,0 +1,24 @@
+using System;
+using System.ComponentModel;
+using System.Globalization;
+
+namespace WelteRio.Player.Platform
+{
+  public sealed class ReferenceConverter<T> : TypeConverter where T : class
+  {
+    public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
+    {
+      return sourceType == typeof(string);
+    }
+
+    public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType)
+    {
+      return false;
+    }
+
+    public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
+    {
+      return CanConvertFrom(value.GetType()) ? Ref.Resolve<T>((string)value) : null;
+    }
+  }
+}

@@ -1,0 +1,61 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace WelteRio.Player.Platform
+{
+  public class XamlCollection<T> : List<T>, IList where T : class
+  {
+    public virtual int Add(object value)
+    {
+      base.Add((T)value);
+      return Count - 1;
+    }
+
+    bool IList.Contains(object value)
+    {
+      return base.Contains((T)value);
+    }
+
+    void IList.Clear()
+    {
+      Clear();
+    }
+
+    int IList.IndexOf(object value)
+    {
+      return base.IndexOf((T)value);
+    }
+
+    void IList.Insert(int index, object value)
+    {
+      base.Insert(index, (T)value);
+    }
+
+    void IList.Remove(object value)
+    {
+      base.Remove((T)value);
+    }
+
+    void IList.RemoveAt(int index)
+    {
+      RemoveAt(index);
+    }
+
+    object IList.this[int index]
+    {
+      get { return this[index]; }
+      set { this[index] = (T)value; }
+    }
+
+    bool IList.IsReadOnly
+    {
+      get { return false; }
+    }
+
+    bool IList.IsFixedSize
+    {
+      get { return false; }
+    }
+  }
+}

@@ -1,0 +1,71 @@
+using System.Windows;
+using System.ComponentModel;
+using WelteRio.Player.Model.Configuration;
+
+namespace WelteRio.Player.Model
+{
+	#region AdItem
+
+	internal sealed class AdItemEventArgs : RoutedEventArgs
+	{			
+		public AdItem Item;
+	}
+	
+	public sealed class AdItem : ConfigObject
+    {
+		public string Title { get; set; }
+		
+		public string FilePath { get; set; }
+		
+		public int ZOrder{ get; set; }
+		
+		public double X { get; set; }
+		
+		public double Y { get; set; }
+  
+  		public double Width { get; set; }
+      		
+  		public double Height { get; set; }
+  
+		#region Computed properties
+
+		[DesignerSerializationVisibility( DesignerSerializationVisibility.Hidden )]
+		public Rect BBox
+		{ 
+			get { return new Rect( X, Y, Width, Height ); }
+		}
+		
+		#endregion
+
+		#region Construction
+
+		public AdItem()
+		{
+			Title		= string.Empty;
+			FilePath	= string.Empty;
+			ZOrder		= 0;
+		}
+
+		#endregion
+		
+		#region Events
+
+		public event RoutedEventHandler Clicked;
+		
+		public event RoutedEventHandler BeforeNavigate;
+
+		public void FireClickedEvent( RoutedEventArgs args )
+		{
+			if( Clicked != null ) Clicked( this, args );
+		}
+
+		public void FireBeforeNavigateEvent( RoutedEventArgs args )
+		{
+			if( BeforeNavigate != null ) BeforeNavigate( this, args );
+		}
+		
+		#endregion
+	}
+	
+	#endregion
+}

@@ -1,0 +1,6 @@
+namespace WelteRio.Player.Platform.Menu
+{
+	public class Dummy
+	{
+	}
+}
