@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using WelteRio.Player.Platform;
 
 namespace WelteRio.Player.Model
 {
@@ -28,7 +29,29 @@ namespace WelteRio.Player.Model
 
     public static Ad FromXaml(string xaml, IDictionary<string, string> initParams)
     {
-      return null;
+      if (!xaml.Contains(VersionHeader))
+      {
+        throw new InvalidOperationException("Incorrect XAML version. Expected: " + XAML_FORMAT_VERSION);
+      }
+
+      var ad = System.Windows.Markup.XamlReader.Load(xaml) as Ad;
+      if (ad != null)
+      {
+        if (initParams != null)
+        {
+          foreach (var item in initParams)
+          {
+            var urlAction = Ref.Resolve<Configuration.URLReportingAction>(item.Key);
+            if (urlAction != null)
+            {
+              urlAction.URL = item.Value;
+            }
+          }
+        }
+        ad.Configuration.Init();
+        ad.Configuration.InitSlideshows();
+      }
+      return ad;
     }
 
     #endregion
