@@ -1,9 +1,6 @@
 using System;
 using System.Windows;
-using SdInterop;
 using Microsoft.LiveLabs.Seadragon;
-using Microsoft.LiveLabs.Seadragon.Utils;
-using Microsoft.LiveLabs.Seadragon.Collections;
 
 
 namespace SeadragonDeepZoom

@@ -14,6 +14,11 @@ namespace SeadragonDeepZoom
         /// </summary>
         public UriFromStringTypeConverter() { }
 
+        public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
+        {
+            return sourceType == typeof(string) || base.CanConvertFrom(context, sourceType);
+        }
+
         public override object ConvertFrom(ITypeDescriptorContext context,
                                            System.Globalization.CultureInfo culture,
                                            object value)

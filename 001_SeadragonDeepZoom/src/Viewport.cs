@@ -1,8 +1,6 @@
 using System;
 using System.Windows;
-using Microsoft.LiveLabs.Seadragon.Utils;
 using Microsoft.LiveLabs.Seadragon;
-using Microsoft.LiveLabs.Seadragon.Collections;
 
 namespace SeadragonDeepZoom
 {
@@ -65,7 +63,7 @@ namespace SeadragonDeepZoom
             double pixelDistanceY = _panYSpring.Current + y;
 
             double logicalDistanceX = pixelDistanceX / m_size.X;
-            double logicalDistanceY = pixelDistanceY / m_size.Y;
+            double logicalDistanceY = pixelDistanceY / m_size.X;
 
             Point ret = new Point(logicalDistanceX, logicalDistanceY);
             return ret;
@@ -97,7 +95,7 @@ namespace SeadragonDeepZoom
         public Point LogicalToElementPoint(Point p)
         {
             double pixelDistanceX = p.X * m_size.X;
-            double pixelDistanceY = p.Y * m_size.Y;
+            double pixelDistanceY = p.Y * m_size.X;
 
             double scaleAffectedPixelDistanceX = pixelDistanceX - _panXSpring.Current;
             double scaleAffectedPixelDistanceY = pixelDistanceY - _panYSpring.Current;
@@ -266,13 +264,13 @@ namespace SeadragonDeepZoom
             {
                 return new Point(
                     _panXSpring.Current / m_size.X,
-                    _panYSpring.Current / m_size.Y);
+                    _panYSpring.Current / m_size.X);
             }
 
             set
             {
                 SetPan(new DPoint2D(value.X * m_size.X,
-                                         value.Y * m_size.Y));
+                                         value.Y * m_size.X));
             }
         }
 

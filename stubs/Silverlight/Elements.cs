@@ -4,15 +4,65 @@ using System.Windows.Input;
 
 namespace System.Windows
 {
+  public delegate void SizeChangedEventHandler(object sender, SizeChangedEventArgs e);
+
+  public sealed class SizeChangedEventArgs : RoutedEventArgs
+  {
+    public Size PreviousSize { get; internal set; }
+    public Size NewSize { get; internal set; }
+  }
+
   public class UIElement : DependencyObject
   {
-    public Visibility Visibility { get; set; }
+    public static readonly DependencyProperty OpacityProperty = DependencyProperty.Register("Opacity", typeof(double), typeof(UIElement), new PropertyMetadata(1.0));
+    public static readonly DependencyProperty VisibilityProperty = DependencyProperty.Register("Visibility", typeof(Visibility), typeof(UIElement));
+
+    public Visibility Visibility
+    {
+      get { return (Visibility)GetValue(VisibilityProperty); }
+      set { SetValue(VisibilityProperty, value); }
+    }
+
+    public double Opacity
+    {
+      get { return (double)GetValue(OpacityProperty); }
+      set { SetValue(OpacityProperty, value); }
+    }
+
+    public Size RenderSize { get; internal set; }
 
     public event KeyEventHandler KeyDown;
     public event MouseButtonEventHandler MouseLeftButtonDown;
+    public event MouseButtonEventHandler MouseLeftButtonUp;
+    public event MouseEventHandler MouseMove;
+    public event MouseEventHandler MouseEnter;
+    public event MouseEventHandler MouseLeave;
+    public event MouseWheelEventHandler MouseWheel;
+
+    // The element that has captured the mouse
+    internal static UIElement Captured { get; private set; }
+
+    public bool CaptureMouse()
+    {
+      Captured = this;
+      return true;
+    }
+
+    public void ReleaseMouseCapture()
+    {
+      if (Captured == this)
+      {
+        Captured = null;
+      }
+    }
 
     // The parent in the visual tree
     internal UIElement VisualParent { get; set; }
+
+    internal virtual IEnumerable<UIElement> VisualChildren
+    {
+      get { yield break; }
+    }
 
     // This element's top left in root coordinates
     internal virtual Point Offset
@@ -20,23 +70,91 @@ namespace System.Windows
       get { return VisualParent != null ? VisualParent.Offset : new Point(); }
     }
 
-    internal virtual IEnumerable<UIElement> VisualChildren
-    {
-      get { yield break; }
-    }
-
     internal Point FromRoot(Point p)
     {
       var offset = Offset;
       return new Point(p.X - offset.X, p.Y - offset.Y);
     }
+
+    // Raises an input event here only (the host bubbles it)
+    internal void Raise(string name, RoutedEventArgs e)
+    {
+      switch (name)
+      {
+        case "down": if (MouseLeftButtonDown != null) MouseLeftButtonDown(this, (MouseButtonEventArgs)e); break;
+        case "up": if (MouseLeftButtonUp != null) MouseLeftButtonUp(this, (MouseButtonEventArgs)e); break;
+        case "move": if (MouseMove != null) MouseMove(this, (MouseEventArgs)e); break;
+        case "enter": if (MouseEnter != null) MouseEnter(this, (MouseEventArgs)e); break;
+        case "leave": if (MouseLeave != null) MouseLeave(this, (MouseEventArgs)e); break;
+        case "wheel": if (MouseWheel != null) MouseWheel(this, (MouseWheelEventArgs)e); break;
+        case "key": if (KeyDown != null) KeyDown(this, (KeyEventArgs)e); break;
+      }
+    }
   }
 
   public class FrameworkElement : UIElement
   {
+    double _width = Double.NaN, _height = Double.NaN;
+
+    public FrameworkElement()
+    {
+      Resources = new ResourceDictionary();
+    }
+
     public string Name { get; set; }
     public Style Style { get; set; }
     public object Tag { get; set; }
+    public Cursor Cursor { get; set; }
+    public ResourceDictionary Resources { get; set; }
+    public DependencyObject Parent { get { return VisualParent; } }
+
+    public double Width
+    {
+      get { return _width; }
+      set { _width = value; }
+    }
+
+    public double Height
+    {
+      get { return _height; }
+      set { _height = value; }
+    }
+
+    public double ActualWidth { get { return RenderSize.Width; } }
+    public double ActualHeight { get { return RenderSize.Height; } }
+
+    public event SizeChangedEventHandler SizeChanged;
+    public event RoutedEventHandler Loaded;
+    public event EventHandler LayoutUpdated;
+
+    internal bool IsLoaded { get; private set; }
+
+    // Layout pass: templates from the root down, then the size (the parent's unless Width/Height are set), Loaded, SizeChanged, LayoutUpdated
+    internal virtual void Layout(Size available)
+    {
+      var size = new Size(Double.IsNaN(Width) ? available.Width : Width, Double.IsNaN(Height) ? available.Height : Height);
+      var previous = RenderSize;
+      RenderSize = size;
+      foreach (var child in VisualChildren)
+      {
+        child.VisualParent = this;
+        var element = child as FrameworkElement;
+        if (element != null)
+        {
+          element.Layout(size);
+        }
+      }
+      if (!IsLoaded)
+      {
+        IsLoaded = true;
+        if (Loaded != null) Loaded(this, new RoutedEventArgs { OriginalSource = this });
+      }
+      if (previous != size && SizeChanged != null)
+      {
+        SizeChanged(this, new SizeChangedEventArgs { PreviousSize = previous, NewSize = size });
+      }
+      if (LayoutUpdated != null) LayoutUpdated(this, EventArgs.Empty);
+    }
 
     // The named element at or below this one
     public object FindName(string name)
@@ -58,8 +176,59 @@ namespace System.Windows
     }
   }
 
+  public sealed class ResourceDictionary : Dictionary<object, object>
+  {
+  }
+
   public sealed class Style
   {
     public Type TargetType { get; set; }
+  }
+
+  [Flags]
+  public enum FrameworkPropertyMetadataOptions
+  {
+    None = 0,
+    AffectsMeasure = 1,
+    AffectsArrange = 2,
+    AffectsRender = 16
+  }
+
+  // WPF-shaped metadata that 001 uses
+  public class FrameworkPropertyMetadata : PropertyMetadata
+  {
+    public FrameworkPropertyMetadata(object defaultValue, FrameworkPropertyMetadataOptions flags, PropertyChangedCallback propertyChangedCallback)
+      : base(defaultValue, propertyChangedCallback)
+    {
+    }
+  }
+}
+
+namespace System.Windows.Input
+{
+  public sealed class Cursor
+  {
+    internal Cursor(string name)
+    {
+      Name = name;
+    }
+
+    internal string Name { get; private set; }
+    public override string ToString() { return Name; }
+  }
+
+  public static class Cursors
+  {
+    public static readonly Cursor Arrow = new Cursor("Arrow");
+    public static readonly Cursor Hand = new Cursor("Hand");
+    public static readonly Cursor None = new Cursor("None");
+  }
+
+  public delegate void MouseWheelEventHandler(object sender, MouseWheelEventArgs e);
+
+  public sealed class MouseWheelEventArgs : MouseEventArgs
+  {
+    public int Delta { get; internal set; }
+    public bool Handled { get; set; }
   }
 }

@@ -41,7 +41,7 @@ namespace SeadragonDeepZoom
 				m_subImageList[n].ViewportOrigin =
 					new Point(arrangement[n].X0, arrangement[n].Y0);
 				m_subImageList[n].ViewportWidth =
-					arrangement[n].Width();
+					1.0 / arrangement[n].Width();
 			}
 		}
 
@@ -309,7 +309,7 @@ namespace SeadragonDeepZoom
 				DRect2D r = new DRect2D(origin.X, origin.Y,
 					origin.X + p.SizeSpringX.Target, origin.Y + p.SizeSpringY.Target);
 
-				if(region.Width == 0.0) region = r;
+				if(region.Width() == 0.0) region = r;
 				else
 				{
 					//	Expand region by sweeping each rect onto the region.
@@ -320,7 +320,7 @@ namespace SeadragonDeepZoom
 				}
 			}
 
-			m_aspectRatio = region.Width / region.Height;
+			m_aspectRatio = region.Width() / region.Height();
 
 			Attach(sceneGraph,frameNode);
 		}
