@@ -20,7 +20,7 @@ namespace WelteRio.Player
         public App()
         {
             Startup += this.Application_Startup;
-            UnhandledException += this.Application_UnhandledException;
+            UnhandledException += Application_UnhandledException;
         }
 
         private void Application_Startup(object sender, StartupEventArgs e)

@@ -23,17 +23,20 @@ namespace System.Windows
 
     internal object Parameter { get; private set; }
 
-    // Sets the property this path names on the target: a dependency property, or a property named "(Owner.Name)" or "Name"
+    // Sets the property this path names on the target, as an animation does: the dependency property given
+    // or registered under the name ("(Owner.Name)" or "Name"), else the plain property
     internal void SetValue(DependencyObject target, object value)
     {
-      var dp = Parameter as DependencyProperty;
+      var name = Parameter as string;
+      name = name != null ? name.Trim('(', ')').Substring(name.Trim('(', ')').LastIndexOf('.') + 1) : null;
+      var dp = Parameter as DependencyProperty ?? target.GetType()
+        .GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.FlattenHierarchy)
+        .Select(f => f.GetValue(null) as DependencyProperty).FirstOrDefault(p => p != null && p.Name == name);
       if (dp != null)
       {
         target.SetValue(dp, value);
         return;
       }
-      var name = ((string)Parameter).Trim('(', ')');
-      name = name.Substring(name.LastIndexOf('.') + 1);
       var property = target.GetType().GetProperty(name);
       if (value != null && !property.PropertyType.IsInstanceOfType(value))
       {

@@ -1,6 +1,9 @@
 // Stand-in for the Silverlight runtime (System.Windows elements): UIElement, FrameworkElement, Style. No layout engine: an element fills its parent unless Width/Height are set.
 using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media;
 
 namespace System.Windows
 {
@@ -38,9 +41,14 @@ namespace System.Windows
     public event MouseEventHandler MouseEnter;
     public event MouseEventHandler MouseLeave;
     public event MouseWheelEventHandler MouseWheel;
+    public event MouseEventHandler LostMouseCapture;
 
-    // The element that has captured the mouse
-    internal static UIElement Captured { get; private set; }
+    // The element that has captured the mouse, and where the mouse last was (root coordinates)
+    internal static UIElement Captured { get; set; }
+    internal static Point MousePosition { get; set; }
+
+    // Whether the mouse is over this element
+    internal bool MouseOver { get; set; }
 
     public bool CaptureMouse()
     {
@@ -53,7 +61,15 @@ namespace System.Windows
       if (Captured == this)
       {
         Captured = null;
+        if (LostMouseCapture != null) LostMouseCapture(this, new MouseEventArgs { Position = MousePosition, OriginalSource = this });
       }
+    }
+
+    public GeneralTransform TransformToVisual(UIElement visual)
+    {
+      var from = Offset;
+      var to = visual != null ? visual.Offset : new Point();
+      return new GeneralTransform(new Point(from.X - to.X, from.Y - to.Y));
     }
 
     // The parent in the visual tree
@@ -64,10 +80,14 @@ namespace System.Windows
       get { yield break; }
     }
 
-    // This element's top left in root coordinates
+    // This element's top left in root coordinates: its parent's, moved by its Canvas position
     internal virtual Point Offset
     {
-      get { return VisualParent != null ? VisualParent.Offset : new Point(); }
+      get
+      {
+        var parent = VisualParent != null ? VisualParent.Offset : new Point();
+        return new Point(parent.X + Canvas.GetLeft(this), parent.Y + Canvas.GetTop(this));
+      }
     }
 
     internal Point FromRoot(Point p)
@@ -79,6 +99,10 @@ namespace System.Windows
     // Raises an input event here only (the host bubbles it)
     internal void Raise(string name, RoutedEventArgs e)
     {
+      if (this is Control)
+      {
+        ((Control)this).OnInput(name, e);
+      }
       switch (name)
       {
         case "down": if (MouseLeftButtonDown != null) MouseLeftButtonDown(this, (MouseButtonEventArgs)e); break;
@@ -133,6 +157,10 @@ namespace System.Windows
     internal virtual void Layout(Size available)
     {
       var size = new Size(Double.IsNaN(Width) ? available.Width : Width, Double.IsNaN(Height) ? available.Height : Height);
+      foreach (var storyboard in Resources.Values.OfType<Media.Animation.Storyboard>())
+      {
+        storyboard.NameScopeOwner = this;
+      }
       var previous = RenderSize;
       RenderSize = size;
       foreach (var child in VisualChildren)
@@ -156,8 +184,19 @@ namespace System.Windows
       if (LayoutUpdated != null) LayoutUpdated(this, EventArgs.Empty);
     }
 
-    // The named element at or below this one
+    // The named element in this element's tree
     public object FindName(string name)
+    {
+      UIElement root = this;
+      while (root.VisualParent != null)
+      {
+        root = root.VisualParent;
+      }
+      return FindNameBelow(name) ?? (root as FrameworkElement ?? this).FindNameBelow(name);
+    }
+
+    // The named element at or below this one
+    internal object FindNameBelow(string name)
     {
       if (Name == name)
       {
@@ -166,7 +205,7 @@ namespace System.Windows
       foreach (var child in VisualChildren)
       {
         var element = child as FrameworkElement;
-        var found = element != null ? element.FindName(name) : null;
+        var found = element != null ? element.FindNameBelow(name) : null;
         if (found != null)
         {
           return found;

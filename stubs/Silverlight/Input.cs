@@ -4,9 +4,21 @@ namespace System.Windows.Input
   public enum Key
   {
     None,
-    Escape,
+    Alt,
+    Back,
+    Delete,
+    Down,
+    End,
     Enter,
-    Space
+    Escape,
+    Home,
+    Insert,
+    Left,
+    PageDown,
+    PageUp,
+    Right,
+    Space,
+    Up
   }
 
   public delegate void KeyEventHandler(object sender, KeyEventArgs e);

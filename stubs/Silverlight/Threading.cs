@@ -1,4 +1,4 @@
-// Stand-in for the Silverlight runtime (System.Windows.Threading): one dispatcher a thread, run by the host in real time.
+// Stand-in for the Silverlight runtime (System.Windows.Threading): one dispatcher (Silverlight's UI thread), run by the host in real time.
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
@@ -7,24 +7,23 @@ namespace System.Windows.Threading
 {
   public sealed class Dispatcher
   {
-    [ThreadStatic]
-    static Dispatcher _current;
+    static readonly Dispatcher _current = new Dispatcher();
 
     readonly Queue<System.Action> _queue = new Queue<System.Action>();
     readonly List<DispatcherTimer> _timers = new List<DispatcherTimer>();
-    readonly Thread _thread = Thread.CurrentThread;
+    Thread _thread;
 
     // Set by Application: where an exception out of a dispatched callback goes
     internal static Func<Exception, bool> UnhandledException;
 
-    // The dispatcher of the calling thread; it also becomes that thread's SynchronizationContext
+    // The dispatcher; the thread that asks for it runs it, with it as its SynchronizationContext
     public static Dispatcher CurrentDispatcher
     {
       get
       {
-        if (_current == null)
+        if (_current._thread != Thread.CurrentThread)
         {
-          _current = new Dispatcher();
+          _current._thread = Thread.CurrentThread;
           SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext(_current));
         }
         return _current;
@@ -65,6 +64,7 @@ namespace System.Windows.Threading
     // Runs queued callbacks and due timers for the given real time
     public void Run(TimeSpan duration)
     {
+      var self = CurrentDispatcher;
       var watch = Stopwatch.StartNew();
       do
       {

@@ -1,6 +1,7 @@
 using System;
 using WelteRio.Player.Platform;
 using System.Collections.Generic;
+using SeadragonDeepZoom;
 
 namespace WelteRio.Player.Model
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Browser;
 using WelteRio.Player.Platform;
+using SeadragonDeepZoom;
 
 namespace WelteRio.Player.Model
 {

@@ -7,7 +7,7 @@ namespace WelteRio.Player.Platform
     {
         public virtual int Add(object value)
         {
-            Add((T)value);
+            base.Add((T)value);
             // Return the index of T in the collection
             return Count - 1;
         }

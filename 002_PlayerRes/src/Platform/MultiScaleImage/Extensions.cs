@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
+using SeadragonDeepZoom;
 namespace WelteRio.Player.Platform
 {
     public static class MultiScaleImageExtensions

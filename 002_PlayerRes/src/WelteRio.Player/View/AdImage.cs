@@ -8,6 +8,7 @@ using System.Windows.Shapes;
 using WelteRio.Player.Model;
 using WelteRio.Player.Model.Configuration;
 using WelteRio.Player.Platform;
+using SeadragonDeepZoom;
 
 namespace WelteRio.Player.View
 {

@@ -1,9 +1,0 @@
-namespace WelteRio.Player.Model.Configuration
-{
-    public enum ConstraintType
-    {
-        GreaterThan,
-        LessThan,
-        Equal
-    }
-}

@@ -1,8 +1,0 @@
-namespace WelteRio.Player.Model.Configuration
-{
-    public enum ThresholdUnitType
-    {
-        Percents,
-        Pixels
-    }
-}
