@@ -19,6 +19,8 @@ namespace System.Windows.Hosting
     public static void Start(Application application, Uri source, Size size, string initParams)
     {
       _size = size;
+      Popup.Opened.Clear();
+      UIElement.Captured = null;
       application.Host.Source = source;
       var parameters = new Dictionary<string, string>();
       foreach (var pair in (initParams ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))

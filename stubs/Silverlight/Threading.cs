@@ -21,7 +21,7 @@ namespace System.Windows.Threading
     {
       get
       {
-        if (_current._thread != Thread.CurrentThread)
+        if (_current._thread != Thread.CurrentThread || !(SynchronizationContext.Current is DispatcherSynchronizationContext))
         {
           _current._thread = Thread.CurrentThread;
           SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext(_current));

@@ -1,0 +1,74 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows;
+using System.Windows.Hosting;
+using WelteRio.Player;
+using WelteRio.Player.Platform;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Player.Tests
+{
+  // Starts the player as the stand-in plug-in does, and drives it with the host's commands
+  sealed class Player
+  {
+    public static readonly string ClientBin = Path.Combine(FindRoot(), "examples", "ClientBin");
+    readonly StringWriter _console = new StringWriter();
+
+    static string FindRoot()
+    {
+      var dir = AppDomain.CurrentDomain.BaseDirectory;
+      while (!Directory.Exists(Path.Combine(dir, "examples")))
+      {
+        dir = Path.GetDirectoryName(dir);
+      }
+      return dir;
+    }
+
+    // The example ad, or the ad in another folder holding WelteRio.Player.xap's place
+    public Player(string init = "adFile=ads/demo", string clientBin = null)
+    {
+      Console.SetOut(_console);
+      Ref.Clear();
+      PluginHost.Start(new App(), new Uri(Path.Combine(clientBin ?? ClientBin, "WelteRio.Player.xap")), new Size(800, 600), init);
+      for (int i = 0; i < 100 && Application.Current.RootVisual == null && _console.ToString() == ""; i++)
+      {
+        PluginHost.Wait(20);
+      }
+      PluginHost.Wait(100);
+    }
+
+    // All the host and the browser printed
+    public string Output
+    {
+      get { return _console.ToString(); }
+    }
+
+    // Carries out the commands; returns what the host and the browser printed
+    public string Run(params string[] commands)
+    {
+      var before = _console.ToString().Length;
+      foreach (var command in commands)
+      {
+        PluginHost.Command(command, _console);
+      }
+      return _console.ToString().Substring(before);
+    }
+
+    // The dump line of the named element
+    public string Line(string name)
+    {
+      return Run("dump").Split('\n').FirstOrDefault(l => l.StartsWith(name + " ") || l.StartsWith(name + "\r"));
+    }
+
+    // The MultiScaleImage's viewport: origin x, origin y, width
+    public double[] Viewport()
+    {
+      var words = Line("MSI").Trim().Split(' ');
+      var origin = words[3].Substring("origin=".Length).Split(',');
+      return new[] { double.Parse(origin[0]), double.Parse(origin[1]), double.Parse(words[4].Substring("width=".Length)) };
+    }
+  }
+}
