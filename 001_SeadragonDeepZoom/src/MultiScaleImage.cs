@@ -24,6 +24,7 @@ namespace SeadragonDeepZoom
         readonly HashSet<object> _requestedTiles = new HashSet<object>();
         double _aspectRatio = 1.0;
         bool _moving;
+        Point _lastTopLeft, _lastBottomRight;
 
         #endregion
 
@@ -178,10 +179,10 @@ namespace SeadragonDeepZoom
             _frameTimer.Start();
         }
 
-        // One frame: steps the viewport and the document while they move
+        // One frame: steps the viewport and the document while they visibly move
         private void Step()
         {
-            if (_viewport.Update())
+            if (_viewport.Update() && Moved())
             {
                 _document.Update();
                 _moving = true;
@@ -198,6 +199,15 @@ namespace SeadragonDeepZoom
                 if (MotionFinished != null)
                     MotionFinished(this, new RoutedEventArgs());
             }
+        }
+
+        // Whether the view moved by more than a hundredth of a pixel since the last frame
+        private bool Moved()
+        {
+            Point topLeft = LogicalToElementPoint(_lastTopLeft), bottomRight = LogicalToElementPoint(_lastBottomRight);
+            _lastTopLeft = ElementToLogicalPoint(new Point(0, 0));
+            _lastBottomRight = ElementToLogicalPoint(new Point(ActualWidth, ActualHeight));
+            return Math.Abs(topLeft.X) + Math.Abs(topLeft.Y) + Math.Abs(bottomRight.X - ActualWidth) + Math.Abs(bottomRight.Y - ActualHeight) > 0.01;
         }
 
         // Asks a custom tile source for the tiles in view and requests each once

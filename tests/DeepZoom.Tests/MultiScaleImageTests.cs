@@ -112,7 +112,7 @@ namespace DeepZoom.Tests
     }
 
     [Fact]
-    public void SpringsMoveToTheTargetWithoutOvershoot()
+    public void SpringsReachTheTargetWithoutOvershootAndTellWhenDone()
     {
       var image = Shown(null, 800, 400);
       image.UseSprings = true;
@@ -121,11 +121,14 @@ namespace DeepZoom.Tests
       image.ViewportChanged += (s, e) => xs.Add(image.ViewportOrigin.X);
       image.MotionFinished += (s, e) => finished++;
       image.ViewportOrigin = new Point(1, 0);
-      PluginHost.Wait(1500);
-      Assert.Equal(0, finished);
+      for (int i = 0; i < 100 && finished == 0; i++)
+      {
+        PluginHost.Wait(50);
+      }
+      Assert.Equal(1, finished);
       Assert.True(xs.Count > 10);
       Assert.Equal(xs.OrderBy(x => x), xs);
-      Assert.InRange(xs.Last(), 0.95, 1);
+      Assert.InRange(xs.Last(), 0.999, 1);
     }
 
     sealed class Tiles : MultiScaleTileSource
