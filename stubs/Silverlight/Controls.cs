@@ -266,15 +266,25 @@ namespace System.Windows.Controls.Primitives
       get { return new Point(HorizontalOffset, VerticalOffset); }
     }
 
+    static void LeaveAll(UIElement element)
+    {
+      element.MouseOver = false;
+      foreach (var child in element.VisualChildren)
+      {
+        LeaveAll(child);
+      }
+    }
+
     internal override IEnumerable<UIElement> VisualChildren
     {
       get { return _child != null ? new[] { _child } : new UIElement[0]; }
     }
 
-    // Opens or closes a popup or tooltip; an opened one gets a layout pass in the root's size
+    // Opens or closes a popup or tooltip; an opened one gets a layout pass in the root's size, a closed one has the mouse over none of it
     internal static void Show(FrameworkElement element, bool open)
     {
       Opened.Remove(element);
+      LeaveAll(element);
       if (open)
       {
         Opened.Add(element);

@@ -37,7 +37,7 @@ namespace Player.Tests
       {
         PluginHost.Wait(20);
       }
-      PluginHost.Wait(100);
+      Settle();
     }
 
     // All the host and the browser printed
@@ -61,6 +61,30 @@ namespace Player.Tests
     public string Line(string name)
     {
       return Run("dump").Split('\n').FirstOrDefault(l => l.StartsWith(name + " ") || l.StartsWith(name + "\r"));
+    }
+
+    // Waits until the view stands still
+    public void Settle()
+    {
+      var last = Line("MSI");
+      for (int i = 0; i < 40; i++)
+      {
+        PluginHost.Wait(200);
+        var now = Line("MSI");
+        if (now == last)
+        {
+          return;
+        }
+        last = now;
+      }
+    }
+
+    // After the view settles: its origin and width
+    public void AssertView(double x, double y, double width)
+    {
+      Settle();
+      var view = Viewport();
+      Assert.True(Math.Abs(view[0] - x) < 0.002 && Math.Abs(view[1] - y) < 0.002 && Math.Abs(view[2] - width) < 0.002, Line("MSI"));
     }
 
     // The MultiScaleImage's viewport: origin x, origin y, width
