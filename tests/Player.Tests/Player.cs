@@ -17,6 +17,26 @@ namespace Player.Tests
     public static readonly string ClientBin = Path.Combine(FindRoot(), "examples", "ClientBin");
     readonly StringWriter _console = new StringWriter();
 
+    // A client folder whose ad folder ads/x holds the example's collection and its scene with more XAML in it; also returns the scene
+    public static string Folder(string moreXaml, out string scene)
+    {
+      var dir = Path.Combine(Path.GetTempPath(), "player" + Path.GetRandomFileName());
+      var demo = Path.Combine(ClientBin, "ads", "demo");
+      Directory.CreateDirectory(Path.Combine(dir, "ads", "x"));
+      File.Copy(Path.Combine(demo, "dzc_output.xml"), Path.Combine(dir, "ads", "x", "dzc_output.xml"));
+      scene = File.ReadAllText(Path.Combine(demo, "scene.xml")).Replace("</m:Ad>", moreXaml + "</m:Ad>");
+      return dir;
+    }
+
+    // The player on the example ad with more XAML in its scene
+    public static Player With(string moreXaml, string init = "")
+    {
+      string scene;
+      var dir = Folder(moreXaml, out scene);
+      File.WriteAllText(Path.Combine(dir, "ads", "x", "scene.xml"), scene);
+      return new Player("adFile=ads/x," + init, dir);
+    }
+
     static string FindRoot()
     {
       var dir = AppDomain.CurrentDomain.BaseDirectory;
@@ -28,11 +48,11 @@ namespace Player.Tests
     }
 
     // The example ad, or the ad in another folder holding WelteRio.Player.xap's place
-    public Player(string init = "adFile=ads/demo", string clientBin = null)
+    public Player(string init = "adFile=ads/demo", string clientBin = null, Uri xap = null)
     {
       Console.SetOut(_console);
       Ref.Clear();
-      PluginHost.Start(new App(), new Uri(Path.Combine(clientBin ?? ClientBin, "WelteRio.Player.xap")), new Size(800, 600), init);
+      PluginHost.Start(new App(), xap ?? new Uri(Path.Combine(clientBin ?? ClientBin, "WelteRio.Player.xap")), new Size(800, 600), init);
       for (int i = 0; i < 100 && Application.Current.RootVisual == null && _console.ToString() == ""; i++)
       {
         PluginHost.Wait(20);
@@ -85,6 +105,17 @@ namespace Player.Tests
       Settle();
       var view = Viewport();
       Assert.True(Math.Abs(view[0] - x) < 0.002 && Math.Abs(view[1] - y) < 0.002 && Math.Abs(view[2] - width) < 0.002, Line("MSI"));
+    }
+
+    public void AssertView(double[] view)
+    {
+      AssertView(view[0], view[1], view[2]);
+    }
+
+    // The MultiScaleImage's aspect ratio
+    public double AspectRatio
+    {
+      get { return ((FrameworkElement)Application.Current.RootVisual).FindName("MSI") is SeadragonDeepZoom.MultiScaleImage image ? image.AspectRatio : 0; }
     }
 
     // The MultiScaleImage's viewport: origin x, origin y, width

@@ -9,19 +9,15 @@ namespace Player.Tests
 {
   public class StartTests
   {
-    static string Copy(string name, bool zipScene, bool sceneInXap)
+    static string Copy(bool zipScene, bool sceneInXap)
     {
-      var dir = Path.Combine(Path.GetTempPath(), name + Path.GetRandomFileName());
-      var demo = Path.Combine(Player.ClientBin, "ads", "demo");
-      Directory.CreateDirectory(Path.Combine(dir, "ads", "x"));
-      File.Copy(Path.Combine(demo, "dzc_output.xml"), Path.Combine(dir, "ads", "x", "dzc_output.xml"));
-      var zip = sceneInXap ? Path.Combine(dir, "WelteRio.Player.xap") : zipScene ? Path.Combine(dir, "ads", "x", "scene.zip") : null;
-      if (zip != null)
+      string scene;
+      var dir = Player.Folder("", out scene);
+      var zip = sceneInXap ? Path.Combine(dir, "WelteRio.Player.xap") : Path.Combine(dir, "ads", "x", "scene.zip");
+      using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
+      using (var writer = new StreamWriter(archive.CreateEntry("scene.xml").Open()))
       {
-        using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
-        {
-          archive.CreateEntryFromFile(Path.Combine(demo, "scene.xml"), "scene.xml");
-        }
+        writer.Write(scene);
       }
       return dir;
     }
@@ -29,7 +25,7 @@ namespace Player.Tests
     [Fact]
     public void StartsFromTheXapTheSceneZipOrTheSceneXml()
     {
-      foreach (var clientBin in new[] { null, Copy("zip", true, false), Copy("xap", false, true) })
+      foreach (var clientBin in new[] { null, Copy(true, false), Copy(false, true) })
       {
         var player = new Player(clientBin == null ? "adFile=ads/demo" : "adFile=ads/x", clientBin);
         var dump = player.Run("dump");
@@ -50,8 +46,8 @@ namespace Player.Tests
     [Fact]
     public void WrongVersionHeaderIsReportedToTheBrowser()
     {
-      var dir = Copy("bad", false, false);
-      var scene = File.ReadAllText(Path.Combine(Player.ClientBin, "ads", "demo", "scene.xml"));
+      string scene;
+      var dir = Player.Folder("", out scene);
       File.WriteAllText(Path.Combine(dir, "ads", "x", "scene.xml"), scene.Replace("v1.0.0.1", "v0.9"));
       var output = new Player("adFile=ads/x", dir).Output;
       Assert.Null(Application.Current.RootVisual);
