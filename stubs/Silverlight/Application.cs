@@ -125,11 +125,9 @@ namespace System.Windows.Resources
     public StreamResourceInfo(Stream stream, string contentType)
     {
       Stream = stream;
-      ContentType = contentType;
     }
 
     public Stream Stream { get; private set; }
-    public string ContentType { get; private set; }
   }
 }
 

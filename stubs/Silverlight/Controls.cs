@@ -33,7 +33,6 @@ namespace System.Windows.Controls
   [ContentProperty("Content")]
   public sealed class ControlTemplate
   {
-    public Type TargetType { get; set; }
     public FrameworkElement Content { get; set; }
   }
 
@@ -151,10 +150,6 @@ namespace System.Windows.Controls
     }
   }
 
-  public class Grid : Panel
-  {
-  }
-
   public class Canvas : Panel
   {
     public static readonly DependencyProperty LeftProperty = DependencyProperty.RegisterAttached("Left", typeof(double), typeof(Canvas));
@@ -168,7 +163,6 @@ namespace System.Windows.Controls
 
   public sealed class ExceptionRoutedEventArgs : RoutedEventArgs
   {
-    public Exception ErrorException { get; internal set; }
   }
 
   public sealed class Image : FrameworkElement
@@ -232,7 +226,7 @@ namespace System.Windows.Controls.Primitives
     {
       if (Click != null)
       {
-        Click(this, new RoutedEventArgs { OriginalSource = this });
+        Click(this, new RoutedEventArgs());
       }
     }
   }

@@ -60,7 +60,7 @@ namespace System.Windows
     {
       if (_metadata.PropertyChangedCallback != null && !Equals(oldValue, newValue))
       {
-        _metadata.PropertyChangedCallback(d, new DependencyPropertyChangedEventArgs(this, oldValue, newValue));
+        _metadata.PropertyChangedCallback(d, new DependencyPropertyChangedEventArgs(oldValue, newValue));
       }
     }
 
@@ -109,14 +109,12 @@ namespace System.Windows
 
   public sealed class DependencyPropertyChangedEventArgs : EventArgs
   {
-    internal DependencyPropertyChangedEventArgs(DependencyProperty property, object oldValue, object newValue)
+    internal DependencyPropertyChangedEventArgs(object oldValue, object newValue)
     {
-      Property = property;
       OldValue = oldValue;
       NewValue = newValue;
     }
 
-    public DependencyProperty Property { get; private set; }
     public object OldValue { get; private set; }
     public object NewValue { get; private set; }
   }
@@ -125,6 +123,5 @@ namespace System.Windows
 
   public class RoutedEventArgs : EventArgs
   {
-    public object OriginalSource { get; set; }
   }
 }

@@ -61,7 +61,7 @@ namespace System.Windows
       if (Captured == this)
       {
         Captured = null;
-        if (LostMouseCapture != null) LostMouseCapture(this, new MouseEventArgs { Position = MousePosition, OriginalSource = this });
+        if (LostMouseCapture != null) LostMouseCapture(this, new MouseEventArgs { Position = MousePosition });
       }
     }
 
@@ -111,7 +111,6 @@ namespace System.Windows
         case "enter": if (MouseEnter != null) MouseEnter(this, (MouseEventArgs)e); break;
         case "leave": if (MouseLeave != null) MouseLeave(this, (MouseEventArgs)e); break;
         case "wheel": if (MouseWheel != null) MouseWheel(this, (MouseWheelEventArgs)e); break;
-        case "key": if (KeyDown != null) KeyDown(this, (KeyEventArgs)e); break;
       }
     }
   }
@@ -175,7 +174,7 @@ namespace System.Windows
       if (!IsLoaded)
       {
         IsLoaded = true;
-        if (Loaded != null) Loaded(this, new RoutedEventArgs { OriginalSource = this });
+        if (Loaded != null) Loaded(this, new RoutedEventArgs());
       }
       if (previous != size && SizeChanged != null)
       {
@@ -221,15 +220,11 @@ namespace System.Windows
 
   public sealed class Style
   {
-    public Type TargetType { get; set; }
   }
 
   [Flags]
   public enum FrameworkPropertyMetadataOptions
   {
-    None = 0,
-    AffectsMeasure = 1,
-    AffectsArrange = 2,
     AffectsRender = 16
   }
 
@@ -259,7 +254,6 @@ namespace System.Windows.Input
   public static class Cursors
   {
     public static readonly Cursor Arrow = new Cursor("Arrow");
-    public static readonly Cursor Hand = new Cursor("Hand");
     public static readonly Cursor None = new Cursor("None");
   }
 

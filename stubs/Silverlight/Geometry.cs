@@ -19,7 +19,6 @@ namespace System.Windows
     public static bool operator !=(Point a, Point b) { return !(a == b); }
     public override bool Equals(object o) { return o is Point && this == (Point)o; }
     public override int GetHashCode() { return X.GetHashCode() ^ Y.GetHashCode(); }
-    public override string ToString() { return String.Format(CultureInfo.InvariantCulture, "{0},{1}", X, Y); }
   }
 
   public struct Size
@@ -37,7 +36,6 @@ namespace System.Windows
     public static bool operator !=(Size a, Size b) { return !(a == b); }
     public override bool Equals(object o) { return o is Size && this == (Size)o; }
     public override int GetHashCode() { return Width.GetHashCode() ^ Height.GetHashCode(); }
-    public override string ToString() { return String.Format(CultureInfo.InvariantCulture, "{0},{1}", Width, Height); }
   }
 
   public struct Rect
@@ -104,7 +102,6 @@ namespace System.Windows
       _timeSpan = timeSpan;
     }
 
-    public static Duration Automatic { get { return new Duration(); } }
     public bool HasTimeSpan { get { return _timeSpan.HasValue; } }
     public TimeSpan TimeSpan { get { return _timeSpan.Value; } }
 

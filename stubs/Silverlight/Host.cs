@@ -119,7 +119,7 @@ namespace System.Windows.Hosting
         if (!e.MouseOver)
         {
           e.MouseOver = true;
-          e.Raise("enter", new MouseEventArgs { Position = UIElement.MousePosition, OriginalSource = element });
+          e.Raise("enter", new MouseEventArgs { Position = UIElement.MousePosition });
         }
       }
     }
@@ -131,7 +131,7 @@ namespace System.Windows.Hosting
         if (e.MouseOver)
         {
           e.MouseOver = false;
-          e.Raise("leave", new MouseEventArgs { Position = UIElement.MousePosition, OriginalSource = element });
+          e.Raise("leave", new MouseEventArgs { Position = UIElement.MousePosition });
         }
       }
     }
@@ -145,7 +145,6 @@ namespace System.Windows.Hosting
       var target = UIElement.Captured != null && kind != "wheel" ? UIElement.Captured : element;
       MouseEventArgs args = kind == "wheel" ? new MouseWheelEventArgs { Delta = delta } : kind == "move" ? new MouseEventArgs() : new MouseButtonEventArgs();
       args.Position = UIElement.MousePosition;
-      args.OriginalSource = target;
       for (var e = target; e != null; e = e.VisualParent)
       {
         e.Raise(kind, args);

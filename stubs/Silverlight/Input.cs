@@ -3,14 +3,11 @@ namespace System.Windows.Input
 {
   public enum Key
   {
-    None,
     Alt,
     Back,
     Delete,
     Down,
     End,
-    Enter,
-    Escape,
     Home,
     Insert,
     Left,
@@ -26,7 +23,6 @@ namespace System.Windows.Input
   public class KeyEventArgs : RoutedEventArgs
   {
     public Key Key { get; set; }
-    public bool Handled { get; set; }
   }
 
   public delegate void MouseEventHandler(object sender, MouseEventArgs e);

@@ -30,22 +30,12 @@ namespace System.Windows.Threading
       }
     }
 
-    public bool CheckAccess()
-    {
-      return Thread.CurrentThread == _thread;
-    }
-
     public void BeginInvoke(System.Action a)
     {
       lock (_queue)
       {
         _queue.Enqueue(a);
       }
-    }
-
-    public void BeginInvoke(Delegate d, params object[] args)
-    {
-      BeginInvoke(() => d.DynamicInvoke(args));
     }
 
     internal void Add(DispatcherTimer timer)
@@ -110,8 +100,7 @@ namespace System.Windows.Threading
       }
       catch (Exception e)
       {
-        var inner = e is System.Reflection.TargetInvocationException && e.InnerException != null ? e.InnerException : e;
-        if (UnhandledException == null || !UnhandledException(inner))
+        if (UnhandledException == null || !UnhandledException(e))
         {
           throw;
         }
