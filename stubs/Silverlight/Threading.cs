@@ -54,11 +54,10 @@ namespace System.Windows.Threading
     // Runs queued callbacks and due timers for the given real time
     public void Run(TimeSpan duration)
     {
-      var self = CurrentDispatcher;
       var watch = Stopwatch.StartNew();
       do
       {
-        RunPending();
+        CurrentDispatcher.RunPending();
         Thread.Sleep(1);
       }
       while (watch.Elapsed < duration);

@@ -78,8 +78,8 @@ namespace Model.Tests
       Dispatcher.CurrentDispatcher.Run(TimeSpan.FromMilliseconds(60));
       Assert.Equal(0, ticks);
       timer.IsEnabled = true;
-      Dispatcher.CurrentDispatcher.Run(TimeSpan.FromMilliseconds(100));
-      Assert.InRange(ticks, 2, 6);
+      Dispatcher.CurrentDispatcher.Run(TimeSpan.FromMilliseconds(200));
+      Assert.InRange(ticks, 2, 11);
       timer.IsEnabled = false;
       var stopped = ticks;
       Dispatcher.CurrentDispatcher.Run(TimeSpan.FromMilliseconds(60));

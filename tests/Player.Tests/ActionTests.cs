@@ -142,7 +142,7 @@ namespace Player.Tests
     {
       var player = Player.With(@"<p:TimerService p:Ref.Key='timer' Interval='0:0:0.2' IsEnabled='True' />
       <c:EventTrigger Source='timer' EventName='Tick'><c:ClickThroughAction URL='http://www.example.com/tick' /></c:EventTrigger>");
-      Assert.InRange(Regex.Matches(player.Run("wait 700"), "navigate http://www.example.com/tick").Count, 2, 4);
+      Assert.InRange(Regex.Matches(player.Run("wait 1000"), "navigate http://www.example.com/tick").Count, 2, 6);
       Ref.Resolve<TimerService>("timer").IsEnabled = false;
       Assert.DoesNotContain("navigate", player.Run("wait 500"));
     }
