@@ -236,20 +236,28 @@ namespace System.Windows.Media.Animation
 
   public abstract class KeyFrameAnimation<TKeyFrame> : Timeline where TKeyFrame : class
   {
-    protected KeyFrameAnimation()
+    readonly Func<TKeyFrame, KeyTime> _keyTime;
+
+    internal KeyFrameAnimation(Func<TKeyFrame, KeyTime> keyTime)
     {
+      _keyTime = keyTime;
       KeyFrames = new List<TKeyFrame>();
     }
 
     public List<TKeyFrame> KeyFrames { get; private set; }
+
+    // Its duration, else up to its last key frame
+    internal override TimeSpan Length
+    {
+      get { return Duration.HasTimeSpan ? Duration.TimeSpan : KeyFrames.Select(k => _keyTime(k).TimeSpan).DefaultIfEmpty().Max(); }
+    }
   }
 
   [ContentProperty("KeyFrames")]
   public sealed class ObjectAnimationUsingKeyFrames : KeyFrameAnimation<ObjectKeyFrame>
   {
-    internal override TimeSpan Length
+    public ObjectAnimationUsingKeyFrames() : base(k => k.KeyTime)
     {
-      get { return Duration.HasTimeSpan ? Duration.TimeSpan : KeyFrames.Select(k => k.KeyTime.TimeSpan).DefaultIfEmpty().Max(); }
     }
 
     // The last frame reached
@@ -276,9 +284,8 @@ namespace System.Windows.Media.Animation
   [ContentProperty("KeyFrames")]
   public sealed class DoubleAnimationUsingKeyFrames : KeyFrameAnimation<DoubleKeyFrame>
   {
-    internal override TimeSpan Length
+    public DoubleAnimationUsingKeyFrames() : base(k => k.KeyTime)
     {
-      get { return Duration.HasTimeSpan ? Duration.TimeSpan : KeyFrames.Select(k => k.KeyTime.TimeSpan).DefaultIfEmpty().Max(); }
     }
 
     // Interpolated between the frames around the time (a key spline is taken as linear), from 0 before the first

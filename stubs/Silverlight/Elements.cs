@@ -117,8 +117,6 @@ namespace System.Windows
 
   public class FrameworkElement : UIElement
   {
-    double _width = Double.NaN, _height = Double.NaN;
-
     public FrameworkElement()
     {
       Resources = new ResourceDictionary();
@@ -131,17 +129,8 @@ namespace System.Windows
     public ResourceDictionary Resources { get; set; }
     public DependencyObject Parent { get { return VisualParent; } }
 
-    public double Width
-    {
-      get { return _width; }
-      set { _width = value; }
-    }
-
-    public double Height
-    {
-      get { return _height; }
-      set { _height = value; }
-    }
+    public double Width { get; set; } = Double.NaN;
+    public double Height { get; set; } = Double.NaN;
 
     public double ActualWidth { get { return RenderSize.Width; } }
     public double ActualHeight { get { return RenderSize.Height; } }

@@ -89,8 +89,8 @@ namespace System.Windows.Hosting
         case "dump": Dump(output); break;
         case "enter": Enter(element); break;
         case "leave": Leave(element); break;
-        case "click": Mouse(element, "down", number(2), number(3), 0); Mouse(element, "up", number(2), number(3), 0); break;
-        case "press": Mouse(element, "down", element.ActualWidth / 2, element.ActualHeight / 2, 0); Mouse(element, "up", element.ActualWidth / 2, element.ActualHeight / 2, 0); break;
+        case "click": Click(element, number(2), number(3)); break;
+        case "press": Click(element, element.ActualWidth / 2, element.ActualHeight / 2); break;
         case "wheel": Mouse(element, "wheel", number(3), number(4), (int)number(2)); break;
         case "down":
         case "move":
@@ -134,6 +134,12 @@ namespace System.Windows.Hosting
           e.Raise("leave", new MouseEventArgs { Position = UIElement.MousePosition });
         }
       }
+    }
+
+    static void Click(UIElement element, double x, double y)
+    {
+      Mouse(element, "down", x, y, 0);
+      Mouse(element, "up", x, y, 0);
     }
 
     // A mouse event at (x, y) of the element, to the element that has captured the mouse if any; it bubbles until handled

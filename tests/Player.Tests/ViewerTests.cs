@@ -168,7 +168,8 @@ namespace Player.Tests
       var player = new Player();
       Assert.EndsWith("ads/demo/Overlay.png", player.Line("OverlayImage").Trim());
       Assert.DoesNotContain("opacity", player.Line("Overlay"));
-      Assert.Contains("opacity=0", player.Run("enter Root", "wait 500", "dump").Split('\n').First(l => l.StartsWith("Overlay ")));
+      player.Run("enter Root", "wait 500");
+      Assert.Contains("opacity=0", player.Line("Overlay"));
       player.Run("leave Root", "wait 500");
       Assert.DoesNotContain("opacity", player.Line("Overlay"));
     }
