@@ -18,7 +18,7 @@ namespace SeadragonDeepZoom
             set { SetValue(UriSourceProperty, value); }
         }
 
-        public static readonly DependencyProperty UriSourceProperty = DependencyProperty.Register("UriSourceProperty", typeof(Uri), typeof(DeepZoomImageTileSource));
+        public static readonly DependencyProperty UriSourceProperty = DependencyProperty.Register("UriSource", typeof(Uri), typeof(DeepZoomImageTileSource));
         #endregion
 
 

@@ -25,7 +25,7 @@ namespace SeadragonDeepZoom
         {
             if (value is string)
             {
-                return new DeepZoomImageTileSource(new Uri((string)value));
+                return new DeepZoomImageTileSource(new Uri((string)value, UriKind.RelativeOrAbsolute));
             }
 
             return base.ConvertFrom(context, culture, value);

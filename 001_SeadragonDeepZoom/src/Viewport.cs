@@ -83,8 +83,8 @@ namespace SeadragonDeepZoom
                 panAtZeroScale.Y = _panYSpring.Current + ((m_size.Y / 2) / _zoomSpring.Current);
             }
             DPoint2D centerAtZeroScale = new DPoint2D(((m_size.X) / (_zoomSpring.Current * 2)), ((m_size.Y) / (_zoomSpring.Current * 2)));
-            panAtZeroScale.DivideBy(m_size);
-            centerAtZeroScale.DivideBy(m_size);
+            panAtZeroScale.DivideBy(m_size.X);
+            centerAtZeroScale.DivideBy(m_size.X);
 
             DPoint2D min = new DPoint2D(panAtZeroScale.X - centerAtZeroScale.X, panAtZeroScale.Y - centerAtZeroScale.Y);
             DPoint2D max = new DPoint2D(panAtZeroScale.X + centerAtZeroScale.X, panAtZeroScale.Y + centerAtZeroScale.Y);

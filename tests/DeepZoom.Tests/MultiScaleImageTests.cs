@@ -55,6 +55,18 @@ namespace DeepZoom.Tests
       var fromXaml = (MultiScaleImage)XamlReader.Load("<MultiScaleImage xmlns='clr-namespace:SeadragonDeepZoom;assembly=SeadragonDeepZoom' Source='" + dzi + "'/>");
       Assert.Equal(3.0, fromXaml.AspectRatio, 6);
       Assert.Empty(fromXaml.SubImages);
+
+      var directory = Environment.CurrentDirectory;
+      Environment.CurrentDirectory = Folder;
+      try
+      {
+        var relative = (MultiScaleImage)XamlReader.Load("<MultiScaleImage xmlns='clr-namespace:SeadragonDeepZoom;assembly=SeadragonDeepZoom' Source='wide.dzi'/>");
+        Assert.Equal(3.0, relative.AspectRatio, 6);
+      }
+      finally
+      {
+        Environment.CurrentDirectory = directory;
+      }
     }
 
     [Fact]

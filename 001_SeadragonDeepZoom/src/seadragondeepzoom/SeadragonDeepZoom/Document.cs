@@ -63,7 +63,7 @@ namespace SeadragonDeepZoom
 				dx = boundingBox.Width() / numColumns;
 				numRows = (int)Math.Floor(boundingBox.Height() / dx);
 			}
-			while(numRows * numColumns <= arrangement.Count);
+			while(numRows * numColumns < arrangement.Count);
 
 
 			// Map into grid cells.
