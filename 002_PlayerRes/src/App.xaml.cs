@@ -34,12 +34,6 @@ namespace WelteRio.Player
             try
             {
                 sri = Application.GetResourceStream(new Uri("scene.xml", UriKind.Relative));
-                if (sri != null)
-                {
-                    StreamReader reader = new StreamReader(sri.Stream);
-                    CreateAd(reader.ReadToEnd());
-                    return;
-                }
             }
             catch
             {
@@ -48,6 +42,12 @@ namespace WelteRio.Player
                 //// fails when there is no zip-file at the (hard-coded) path.
                 //// We prefer to ignore (non-existern) problems with the zip-
                 //// file. This is hackish but okay :D
+            }
+            if (sri != null)
+            {
+                StreamReader reader = new StreamReader(sri.Stream);
+                CreateAd(reader.ReadToEnd());
+                return;
             }
 
             Uri zipUrl = DeploymentFactory.Manager.GetDataFileUri(DeploymentFactory.SCENE_ZIP_FILENAME);
@@ -71,10 +71,11 @@ namespace WelteRio.Player
             var relative = new Uri("scene.xml", UriKind.Relative);
             var riForXMLInZip = new StreamResourceInfo(e.Result, null);
             var sriForXMLInZip = Application.GetResourceStream(riForXMLInZip, relative);
+            e.Result.Close();
             if (sriForXMLInZip != null)
             {
-                StreamReader reader = new StreamReader(sriForXMLInZip.Stream);
-                CreateAd(reader.ReadToEnd());
+                using (StreamReader reader = new StreamReader(sriForXMLInZip.Stream))
+                    CreateAd(reader.ReadToEnd());
             }
         }
 

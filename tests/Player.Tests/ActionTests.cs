@@ -138,6 +138,17 @@ namespace Player.Tests
     }
 
     [Fact]
+    public void ControlStoryboardOnClickedRunsOnTheClickAndNotOnHover()
+    {
+      var player = Player.With(@"<c:EventTrigger Source='item2' EventName='Clicked'><c:ControlStoryboard Storyboard='slideshow' Action='Start' /></c:EventTrigger>");
+      var slideshow = Ref.Resolve<Storyboard>("slideshow");
+      player.Run("move MSI 683 185");
+      Assert.Equal(ClockState.Stopped, slideshow.GetCurrentState());
+      player.Run("click MSI 683 185");
+      Assert.Equal(ClockState.Active, slideshow.GetCurrentState());
+    }
+
+    [Fact]
     public void TimerServiceTickRunsItsActionWhileEnabled()
     {
       var player = Player.With(@"<p:TimerService p:Ref.Key='timer' Interval='0:0:0.2' IsEnabled='True' />

@@ -28,12 +28,12 @@ namespace Player.Tests
       return dir;
     }
 
-    // The player on the example ad with more XAML in its scene
-    public static Player With(string moreXaml, string init = "")
+    // The player on the example ad with more XAML in its scene, and its text oldXaml (when given) replaced by newXaml
+    public static Player With(string moreXaml, string init = "", string oldXaml = null, string newXaml = null)
     {
       string scene;
       var dir = Folder(moreXaml, out scene);
-      File.WriteAllText(Path.Combine(dir, "ads", "x", "scene.xml"), scene);
+      File.WriteAllText(Path.Combine(dir, "ads", "x", "scene.xml"), oldXaml == null ? scene : scene.Replace(oldXaml, newXaml));
       return new Player("adFile=ads/x," + init, dir);
     }
 

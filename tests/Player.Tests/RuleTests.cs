@@ -1,7 +1,10 @@
 using System;
+using System.Globalization;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Hosting;
+using SeadragonDeepZoom;
 using WelteRio.Player.Model;
 using WelteRio.Player.Model.Configuration;
 using WelteRio.Player.Platform;
@@ -39,6 +42,19 @@ namespace Player.Tests
       Assert.Equal(ThresholdUnitType.Pixels, pixels.UnitType);
       Assert.Equal(ConstraintType.LessThan, pixels.CompareTo(0.05, 1, 1000));
       Assert.Equal(ConstraintType.GreaterThan, pixels.CompareTo(0.2, 1, 1000));
+
+      var culture = Thread.CurrentThread.CurrentCulture;
+      Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+      try
+      {
+        var decimals = Parse("0.5±0.25%");
+        Assert.Equal(new[] { 0.5, 0.25 }, new[] { decimals.Value, decimals.Tolerance });
+        Assert.Equal("0.5±0.25%", new ThresholdConverter().ConvertToInvariantString(decimals));
+      }
+      finally
+      {
+        Thread.CurrentThread.CurrentCulture = culture;
+      }
     }
 
     [Fact]
@@ -74,6 +90,13 @@ namespace Player.Tests
         Thread.Sleep(80);
         Assert.Equal(repeat, condition.Evaluate(item, context));
       }
+
+      var both = new AdItem { Width = 1, Height = 1 };
+      var first = new IntervalCondition { Child = new VisibilityCondition(), Interval = TimeSpan.FromMilliseconds(50) };
+      var second = new IntervalCondition { Child = new VisibilityCondition(), Interval = TimeSpan.FromMilliseconds(50) };
+      Assert.False(first.Evaluate(both, context) || second.Evaluate(both, context));
+      Thread.Sleep(80);
+      Assert.True(first.Evaluate(both, context) && second.Evaluate(both, context));
     }
 
     [Fact]
@@ -110,6 +133,32 @@ namespace Player.Tests
       new Assign { Target = timer, Property = "IsEnabled", Value = "True" }.Execute(simulated);
       Assert.False(timer.IsEnabled);
       Assert.Equal(ActionEventResult.ActiveAction, simulated.Result);
+
+      var button = new Button { Tag = "old" };
+      new Assign { Target = button, Property = "Missing", Value = "x" }.Execute(Context(new Rect()));
+      new Assign { Target = button, Property = "Tag", Value = null }.Execute(Context(new Rect()));
+      Assert.Null(button.Tag);
+    }
+
+    [Fact]
+    public void ViewportAnimationEndsAtTheLastRectAskedAndGivesTheSpringsBack()
+    {
+      var image = new MultiScaleImage();
+      PluginHost.Layout(image, new Size(800, 600));
+      image.AnimateToRect(new Rect(40, 30, 0.01, 0.0075));
+      image.AnimateToRect(new Rect(0.25, 0.25, 0.5, 0.375));
+      for (int i = 0; i < 100 && MultiScaleImageExtensions.IsAnimationInProgress; i++)
+      {
+        PluginHost.Wait(50);
+      }
+      PluginHost.Wait(300);
+      Assert.Equal(0.5, image.ViewportWidth, 3);
+      Assert.Equal(0.25, image.ViewportOrigin.X, 3);
+      Assert.True(image.UseSprings);
+
+      image.AnimateToRect(new Rect(0, 0, 1, 0.75));
+      image.StopAnimation();
+      Assert.True(image.UseSprings);
     }
   }
 }

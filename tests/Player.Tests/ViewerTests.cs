@@ -1,6 +1,8 @@
 using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
+using WelteRio.Player.Model;
+using WelteRio.Player.Platform;
 using Xunit;
 
 namespace Player.Tests
@@ -53,6 +55,12 @@ namespace Player.Tests
       dump = player.Run("move MSI 795 595", "dump");
       Assert.DoesNotContain("Highlighting", dump);
       Assert.DoesNotContain("tooltip", dump);
+
+      player.Run("move MSI 200 250");
+      MyToolTipService.SetToolTip(Ref.Resolve<AdItem>("item1"), null);
+      dump = player.Run("wait 700", "dump");
+      Assert.DoesNotContain("tooltip", dump);
+      Assert.DoesNotContain("eval", dump);
     }
 
     [Fact]
@@ -103,6 +111,10 @@ namespace Player.Tests
       player.AssertView(before[0] + 400 * (before[2] - width) / 800, before[1] + 300 * (before[2] - width) / 800, width);
       player.Run("press ButtonZoomOut");
       player.AssertView(before[0], before[1], before[2]);
+      player.Run("press ButtonHome");
+      AssertView(player, Home);
+      player.Run("press ButtonZoomIn", "wait 2000", "press ButtonHome");
+      AssertView(player, Home);
       Assert.Contains("fullscreen on", player.Run("press ButtonExpand", "dump"));
       Assert.Contains("fullscreen off", player.Run("press ButtonExpand", "dump"));
     }
@@ -143,6 +155,10 @@ namespace Player.Tests
       player.Run("leave MainMenuButton", "enter MainMenuButton", "leave MainMenuButton");
       Assert.Contains("popup", player.Run("dump"));
       Assert.DoesNotContain("popup", player.Run("wait 700", "dump"));
+
+      player = Player.With("", "", "<menu:MenuItemBtn x:Name=\"MenuOffer\"", "<Rectangle Height=\"2\" /><menu:MenuItemBtn x:Name=\"MenuOffer\"");
+      player.Run("enter MainMenuButton", "press MenuOffer");
+      AssertView(player, Offer);
     }
 
     [Fact]
@@ -160,6 +176,13 @@ namespace Player.Tests
       Assert.Contains("opacity=0", player.Line("StopIcon"));
       player.Run("wait 3000");
       AssertView(player, BottomRight);
+
+      player = Player.With(@"<c:EventTrigger Source='viewer' EventName='InitComplete'><c:ControlStoryboard Storyboard='slideshow' Action='Start' /></c:EventTrigger>",
+        "", "x:Name=\"ButtonPlay\"", "x:Name=\"NoPlayButton\"");
+      AssertView(player, Left);
+      player.Run("press ButtonHome");
+      AssertView(player, Home);
+      Assert.DoesNotContain("eval", player.Output);
     }
 
     [Fact]

@@ -55,16 +55,21 @@ namespace WelteRio.Player.View
             _associatedControls = associatedControls;
 
             // Find play and stop icons....
-            _playIcon = _btnPlay.FindName("PlayIcon") as UIElement;
-            _clickedPlayIcon = _btnPlay.FindName("ClickedPlayIcon") as UIElement;
-            _stopIcon = _btnPlay.FindName("StopIcon") as UIElement;
-            _clickedStopIcon = _btnPlay.FindName("ClickedStopIcon") as UIElement;
+            if (_btnPlay != null)
+            {
+                _playIcon = _btnPlay.FindName("PlayIcon") as UIElement;
+                _clickedPlayIcon = _btnPlay.FindName("ClickedPlayIcon") as UIElement;
+                _stopIcon = _btnPlay.FindName("StopIcon") as UIElement;
+                _clickedStopIcon = _btnPlay.FindName("ClickedStopIcon") as UIElement;
+            }
 
             Visibility = Visibility.Collapsed;
         }
 
         internal void Play()
         {
+            if (_btnPlay == null)
+                return;
             _stopIcon.Opacity = 1;
             _clickedStopIcon.Opacity = 1;
             _playIcon.Opacity = 0;
@@ -73,6 +78,8 @@ namespace WelteRio.Player.View
 
         internal void Stop()
         {
+            if (_btnPlay == null)
+                return;
             _playIcon.Opacity = 1;
             _clickedPlayIcon.Opacity = 1;
             _stopIcon.Opacity = 0;

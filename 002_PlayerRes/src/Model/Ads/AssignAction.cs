@@ -37,8 +37,10 @@ namespace WelteRio.Player.Model.Configuration
                 // Set value
                 BindingFlags bFlags = BindingFlags.Public | BindingFlags.Instance | BindingFlags.SetProperty;
                 PropertyInfo p = target.GetType().GetProperty(Property, bFlags);
+                if (p == null)
+                    return;
 
-                if (!p.PropertyType.IsAssignableFrom(value.GetType()))
+                if (value != null && !p.PropertyType.IsAssignableFrom(value.GetType()))
                     value = Convert.ChangeType(value, p.PropertyType, null);
 
                 p.SetValue(target, value, null);

@@ -7,7 +7,7 @@ namespace WelteRio.Player.Model.Configuration
 	{
 		internal override void Execute(ActionContext context)
 		{
-            if (!context.Simulate)
+            if (!context.Simulate && !string.IsNullOrEmpty(URL))
                 HtmlPage.Window.Navigate(new Uri(URL, UriKind.RelativeOrAbsolute), "_blank");
             context.Result = ActionEventResult.ActiveAction;
         }

@@ -25,6 +25,10 @@ namespace WelteRio.Player.Model.Configuration
             if(Storyboard == null)
                 return;
 
+            context.Result = ActionEventResult.ActiveAction;
+            if (context.Simulate)
+                return;
+
             switch (Action)
             {
                 case StoryboardAction.Start:

@@ -66,6 +66,7 @@ namespace WelteRio.Player.Platform
         /// <param name="newViewportBounds">New viewport, specified in MSI space.</param>
         public static void AnimateToRect(this MultiScaleImage multiScaleImage, Rect newViewportBounds)
         {
+            multiScaleImage.StopAnimation();
             _currentAnimation = new ViewportAnimation(multiScaleImage, newViewportBounds);
             if (!_currentAnimation.Start())
             {
@@ -159,8 +160,12 @@ namespace WelteRio.Player.Platform
             /// </summary>
             public bool Start()
             {
-                if (_distance <= Double.Epsilon)
+                if (_distance <= 1e-4 * Math.Min(_oldViewportWidth, _newViewportWidth))
+                {
+                    // (nearly) no path to animate: the springs zoom about the centre
+                    _multiScaleImage.ZoomAboutLogicalPoint(_oldViewportWidth / _newViewportWidth, _oldCenter.X, _oldCenter.Y);
                     return false;//no animation needed
+                }
 
                 if (BeforeStart != null)
                     BeforeStart(this, new RoutedEventArgs());
@@ -238,6 +243,7 @@ namespace WelteRio.Player.Platform
                 _isCancelled = true;
                 _storyboard.Stop();
                 _storyboard = null;
+                _multiScaleImage.UseSprings = true;
             }
 
         }

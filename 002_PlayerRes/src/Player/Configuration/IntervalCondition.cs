@@ -9,7 +9,7 @@ namespace WelteRio.Player.Model.Configuration
     public sealed class IntervalCondition : ConditionDecorator
     {
         // last time condition evaluated to true
-        private static readonly Dictionary<object, DateTime> _lastTrue = new Dictionary<object, DateTime>();
+        private readonly Dictionary<object, DateTime> _lastTrue = new Dictionary<object, DateTime>();
 
         internal override bool Evaluate(object target, ActionContext context)
         {

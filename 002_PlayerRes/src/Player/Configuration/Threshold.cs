@@ -28,10 +28,10 @@ namespace WelteRio.Player.Model.Configuration
         {
             var t = (Threshold)value;
             var sb = new StringBuilder();
-            sb.Append(t.Value);
+            sb.Append(t.Value.ToString(culture));
             if (t.Tolerance > double.Epsilon)
             {
-                sb.Append('±').Append(t.Tolerance);
+                sb.Append('±').Append(t.Tolerance.ToString(culture));
             }
             if (t.UnitType == ThresholdUnitType.Percents)
             {
@@ -63,8 +63,8 @@ namespace WelteRio.Player.Model.Configuration
                 var t = m.Result("${tolerance}");
                 var p = m.Result("${percent}");
 
-                Double.TryParse(v, out value);
-                if (!string.IsNullOrEmpty(t)) Double.TryParse(t, out tolerance);
+                Double.TryParse(v, NumberStyles.Float | NumberStyles.AllowThousands, culture, out value);
+                if (!string.IsNullOrEmpty(t)) Double.TryParse(t, NumberStyles.Float | NumberStyles.AllowThousands, culture, out tolerance);
                 if (!string.IsNullOrEmpty(p)) unitType = ThresholdUnitType.Percents;
             }
 

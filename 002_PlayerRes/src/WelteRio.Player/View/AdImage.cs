@@ -73,6 +73,7 @@ namespace WelteRio.Player.View
                 if (_currentItem != null)
                 {
                     NavigateToRect(_currentItem.BBox);
+                    _currentItem = value;
                     if (_history != null && _dontSaveInHistory == 0)
                         _history.SavePosition(value);
                 }
@@ -698,14 +699,14 @@ namespace WelteRio.Player.View
         {
             Point op = _image.ViewportOrigin;
             return new Rect(-op.X / _image.ViewportWidth, -_image.ViewportOrigin.Y / _image.ViewportWidth,
-                            1.0 / _image.ViewportWidth, 1.0 / _image.ViewportWidth * _image.AspectRatio);
+                            1.0 / _image.ViewportWidth, 1.0 / _image.ViewportWidth / _image.AspectRatio);
         }
 
         public Rect GetImageRect(int i)
         {
             Point op = _image.SubImages[i].ViewportOrigin;
             return new Rect(-op.X / _image.SubImages[i].ViewportWidth, -_image.SubImages[i].ViewportOrigin.Y / _image.SubImages[i].ViewportWidth,
-                            1.0 / _image.SubImages[i].ViewportWidth, 1.0 / _image.SubImages[i].ViewportWidth * _image.SubImages[i].AspectRatio);
+                            1.0 / _image.SubImages[i].ViewportWidth, 1.0 / _image.SubImages[i].ViewportWidth / _image.SubImages[i].AspectRatio);
         }
 
         private void Image_MouseMove(object sender, MouseEventArgs e)

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -21,7 +22,7 @@ namespace WelteRio.Player.Platform.Menu
             if(!_firstLoad)
                 return;
 
-            foreach (MenuItemBtn btn in Items)
+            foreach (MenuItemBtn btn in Items.OfType<MenuItemBtn>())
             {
                 btn.ItemClicked += OnBtnClicked;
             }

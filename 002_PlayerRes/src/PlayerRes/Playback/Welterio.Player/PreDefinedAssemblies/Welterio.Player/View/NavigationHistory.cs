@@ -56,8 +56,8 @@ namespace WelteRio.Player.View
             {
                 _history.AddLast(item);
                 _currentPos = _history.Last;
-                UpdateButtons();
             }
+            UpdateButtons();
         }
 
         private bool CanGoBack()
