@@ -1,8 +1,10 @@
 // Stand-in for the Silverlight runtime (System.Windows.Markup): XamlReader.Load hands on to Mono's System.Xaml.
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Xaml;
 using System.Xml.Linq;
 
@@ -40,11 +42,21 @@ namespace System.Windows.Markup
         .Where(a => a == self || a.GetReferencedAssemblies().Any(n => n.Name == self.GetName().Name)).ToList();
       var context = new SchemaContext(assemblies);
       var scope = new NameScope();
-      using (var reader = new XamlXmlReader(new StringReader(doc.ToString(SaveOptions.DisableFormatting)), context))
+      // Silverlight reads XAML in en-US whatever the machine's culture; Mono's writer converts values in the current one
+      var culture = Thread.CurrentThread.CurrentCulture;
+      Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+      try
       {
-        var writer = new XamlObjectWriter(context, new XamlObjectWriterSettings { ExternalNameScope = scope, RegisterNamesOnExternalNamescope = true });
-        XamlServices.Transform(reader, writer);
-        return writer.Result;
+        using (var reader = new XamlXmlReader(new StringReader(doc.ToString(SaveOptions.DisableFormatting)), context))
+        {
+          var writer = new XamlObjectWriter(context, new XamlObjectWriterSettings { ExternalNameScope = scope, RegisterNamesOnExternalNamescope = true });
+          XamlServices.Transform(reader, writer);
+          return writer.Result;
+        }
+      }
+      finally
+      {
+        Thread.CurrentThread.CurrentCulture = culture;
       }
     }
 

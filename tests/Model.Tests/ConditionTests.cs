@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Threading;
 using System.Windows;
 using WelteRio.Player.Model;
@@ -35,6 +36,19 @@ namespace Model.Tests
       var pixels = Parse("120");
       Assert.Equal(ThresholdUnitType.Pixels, pixels.UnitType);
       Assert.Equal("120", new ThresholdConverter().ConvertToInvariantString(pixels));
+
+      var culture = Thread.CurrentThread.CurrentCulture;
+      Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+      try
+      {
+        var decimals = Parse("0.5±0.25%");
+        Assert.Equal(new[] { 0.5, 0.25 }, new[] { decimals.Value, decimals.Tolerance });
+        Assert.Equal("0.5±0.25%", new ThresholdConverter().ConvertToInvariantString(decimals));
+      }
+      finally
+      {
+        Thread.CurrentThread.CurrentCulture = culture;
+      }
     }
 
     [Fact]
@@ -86,6 +100,22 @@ namespace Model.Tests
         Thread.Sleep(80);
         Assert.Equal(repeat, condition.Evaluate(item, context));
       }
+
+      var both = new AdItem();
+      var first = new IntervalCondition { Child = new And(), Interval = TimeSpan.FromMilliseconds(50) };
+      var second = new IntervalCondition { Child = new And(), Interval = TimeSpan.FromMilliseconds(50) };
+      Assert.False(first.Evaluate(both, context) || second.Evaluate(both, context));
+      Thread.Sleep(80);
+      Assert.True(first.Evaluate(both, context) && second.Evaluate(both, context));
+    }
+
+    [Fact]
+    public void AssignSetsNullAndLeavesAMissingPropertyAlone()
+    {
+      var target = new AdItem { Title = "old" };
+      new Assign { Target = target, Property = "Missing", Value = "x" }.Execute(Context(new Rect()));
+      new Assign { Target = target, Property = "Title", Value = null }.Execute(Context(new Rect()));
+      Assert.Null(target.Title);
     }
   }
 }

@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Xml.Linq;
@@ -28,6 +30,17 @@ namespace Model.Tests
       Assert.Equal(7.0, e.SafeReadValue("missing", 7.0));
       Assert.Equal(9, e.SafeIntAttributeValue("missing", 9));
       Assert.Equal("dflt", e.SafeAttributeValue("missing", "dflt"));
+
+      var culture = Thread.CurrentThread.CurrentCulture;
+      Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+      try
+      {
+        Assert.Equal(2.5, e.SafeReadValue("d", 0.0));
+      }
+      finally
+      {
+        Thread.CurrentThread.CurrentCulture = culture;
+      }
     }
 
     [Fact]
@@ -89,6 +102,12 @@ namespace Model.Tests
     [Fact]
     public void ToolTipOpensAfterItsDelayAndClosesOnLeave()
     {
+      var removed = new Image();
+      MyToolTipService.SetToolTip(removed, "gone");
+      MyToolTipService.OnOwnerMouseEnter(removed, null);
+      MyToolTipService.SetToolTip(removed, null);
+      Dispatcher.CurrentDispatcher.Run(TimeSpan.FromMilliseconds(650)); // its open timer finds no tooltip
+
       var owner = new Image();
       MyToolTipService.SetToolTip(owner, "hint");
       var tip = (ToolTip)owner.GetValue(MyToolTipService.ToolTipObjectProperty);

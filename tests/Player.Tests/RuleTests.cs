@@ -4,6 +4,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Hosting;
+using System.Windows.Markup;
 using SeadragonDeepZoom;
 using WelteRio.Player.Model;
 using WelteRio.Player.Model.Configuration;
@@ -49,6 +50,7 @@ namespace Player.Tests
       {
         var decimals = Parse("0.5±0.25%");
         Assert.Equal(new[] { 0.5, 0.25 }, new[] { decimals.Value, decimals.Tolerance });
+        Assert.Equal(0.5, ((SizeCondition)XamlReader.Load("<SizeCondition xmlns='clr-namespace:WelteRio.Player.Model.Configuration;assembly=WelteRio.Player' Width='0.5%' />")).Width.Value);
         Assert.Equal("0.5±0.25%", new ThresholdConverter().ConvertToInvariantString(decimals));
       }
       finally

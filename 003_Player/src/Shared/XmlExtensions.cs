@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Reflection;
 using System.Windows.Markup;
 using System.Xml.Linq;
@@ -21,7 +22,7 @@ namespace WelteRio.Shared
       var child = element.Element(childName);
       if (child != null)
       {
-        result = Double.Parse(child.Value);
+        result = Double.Parse(child.Value, CultureInfo.InvariantCulture);
       }
     }
 
@@ -40,7 +41,7 @@ namespace WelteRio.Shared
       var child = element.Element(childName);
       if (child != null)
       {
-        return Double.Parse(child.Value);
+        return Double.Parse(child.Value, CultureInfo.InvariantCulture);
       }
       return defaultValue;
     }

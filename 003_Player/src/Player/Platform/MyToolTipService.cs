@@ -258,11 +258,16 @@ namespace WelteRio.Player.Platform
           return;
         }
         _currentToolTip = (ToolTip)_owner.GetValue(ToolTipObjectProperty);
+        if (_currentToolTip == null)
+        {
+          return;
+        }
         if (IsTooltipStyleLoaded() && _currentToolTip.Style != _overrideTooltipStyle)
         {
           _currentToolTip.Style = _overrideTooltipStyle;
         }
         _currentToolTip.IsOpen = true;
+        _lastToolTipOpenedTime = DateTime.Now;
       }
 
       if (_closeTimer == null)

@@ -38,8 +38,12 @@ namespace WelteRio.Player.Model.Configuration
 
         BindingFlags flags = BindingFlags.Public | BindingFlags.Instance | BindingFlags.SetProperty;
         PropertyInfo propertyInfo = target.GetType().GetProperty(Property, flags);
+        if (propertyInfo == null)
+        {
+          return;
+        }
 
-        if (!propertyInfo.PropertyType.IsAssignableFrom(value.GetType()))
+        if (value != null && !propertyInfo.PropertyType.IsAssignableFrom(value.GetType()))
         {
           value = Convert.ChangeType(value, propertyInfo.PropertyType, null);
         }

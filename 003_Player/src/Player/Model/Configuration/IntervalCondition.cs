@@ -8,7 +8,7 @@ namespace WelteRio.Player.Model.Configuration
 {
   public sealed class IntervalCondition : ConditionDecorator
   {
-    static readonly Dictionary<object, DateTime> _lastTrue = new Dictionary<object, DateTime>();
+    readonly Dictionary<object, DateTime> _lastTrue = new Dictionary<object, DateTime>();
 
     [TypeConverter(typeof(DurationConverter))]
     public Duration Interval { get; set; }

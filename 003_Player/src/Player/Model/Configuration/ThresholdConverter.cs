@@ -22,10 +22,10 @@ namespace WelteRio.Player.Model.Configuration
     {
       var threshold = (Threshold) value;
       var sb = new StringBuilder();
-      sb.Append(threshold.Value);
+      sb.Append(threshold.Value.ToString(culture));
       if (threshold.Tolerance > Double.Epsilon)
       {
-        sb.Append('±').Append(threshold.Tolerance);
+        sb.Append('±').Append(threshold.Tolerance.ToString(culture));
       }
       if (threshold.UnitType == ThresholdUnitType.Percents)
       {
@@ -54,10 +54,10 @@ namespace WelteRio.Player.Model.Configuration
         var valueStr = match.Result("${value}");
         var toleranceStr = match.Result("${tolerance}");
         var percentStr = match.Result("${percent}");
-        Double.TryParse(valueStr, out value);
+        Double.TryParse(valueStr, NumberStyles.Float | NumberStyles.AllowThousands, culture, out value);
         if (!String.IsNullOrEmpty(toleranceStr))
         {
-          Double.TryParse(toleranceStr, out tolerance);
+          Double.TryParse(toleranceStr, NumberStyles.Float | NumberStyles.AllowThousands, culture, out tolerance);
         }
         if (!String.IsNullOrEmpty(percentStr))
         {

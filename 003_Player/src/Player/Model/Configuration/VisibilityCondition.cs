@@ -24,7 +24,7 @@ namespace WelteRio.Player.Model.Configuration
       }
 
       var displayedImageSize = context.State.DisplayedImageSize;
-      return Horizontal.CompareTo(intersectRect.Width, adItem.BBox.Width, displayedImageSize.Width) == 0
+      return Horizontal.CompareTo(intersectRect.Width, adItem.BBox.Width, displayedImageSize.Width) == ConstraintType.GreaterThan
         && Vertical.CompareTo(intersectRect.Height, adItem.BBox.Height, displayedImageSize.Height) == ConstraintType.GreaterThan;
     }
   }
