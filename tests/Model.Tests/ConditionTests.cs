@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Threading;
 using System.Windows;
 using WelteRio.Player.Model;
@@ -37,18 +36,12 @@ namespace Model.Tests
       Assert.Equal(ThresholdUnitType.Pixels, pixels.UnitType);
       Assert.Equal("120", new ThresholdConverter().ConvertToInvariantString(pixels));
 
-      var culture = Thread.CurrentThread.CurrentCulture;
-      Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
-      try
+      PlatformTests.InGerman(() =>
       {
         var decimals = Parse("0.5±0.25%");
         Assert.Equal(new[] { 0.5, 0.25 }, new[] { decimals.Value, decimals.Tolerance });
         Assert.Equal("0.5±0.25%", new ThresholdConverter().ConvertToInvariantString(decimals));
-      }
-      finally
-      {
-        Thread.CurrentThread.CurrentCulture = culture;
-      }
+      });
     }
 
     [Fact]

@@ -31,11 +31,17 @@ namespace Model.Tests
       Assert.Equal(9, e.SafeIntAttributeValue("missing", 9));
       Assert.Equal("dflt", e.SafeAttributeValue("missing", "dflt"));
 
+      InGerman(() => Assert.Equal(2.5, e.SafeReadValue("d", 0.0)));
+    }
+
+    // Runs the action with a comma as the decimal separator
+    internal static void InGerman(Action action)
+    {
       var culture = Thread.CurrentThread.CurrentCulture;
       Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
       try
       {
-        Assert.Equal(2.5, e.SafeReadValue("d", 0.0));
+        action();
       }
       finally
       {

@@ -46,10 +46,7 @@ namespace Player.Tests
     [Fact]
     public void WrongVersionHeaderIsReportedToTheBrowser()
     {
-      string scene;
-      var dir = Player.Folder("", out scene);
-      File.WriteAllText(Path.Combine(dir, "ads", "x", "scene.xml"), scene.Replace("v1.0.0.1", "v0.9"));
-      var output = new Player("adFile=ads/x", dir).Output;
+      var output = Player.With("", "", "v1.0.0.1", "v0.9").Output;
       Assert.Null(Application.Current.RootVisual);
       Assert.Contains("eval throw new Error(\"Unhandled Error in Silverlight 2 Application Incorrect XAML version", output);
     }
