@@ -153,11 +153,9 @@ namespace SeadragonDeepZoom
 			foreach (SpringyRectPlacement p in m_placements)
 				m_sceneGraph.DeleteNode(p.SceneNode);
 
-			int i = 0;
 			foreach (MultiScaleSubImage msi in m_subImageList)
 			{
 				m_sceneGraph.DeleteNode(msi.SceneNode);
-				i++;
 			}
 			}
 			catch(Exception)
@@ -196,11 +194,11 @@ namespace SeadragonDeepZoom
 				m_aspectRatio = sz.X / sz.Y;
 
 				double maxSideLength = Math.Max(sz.X, sz.Y);
-				double posX = sz.X / maxSideLength;
-				double posY = sz.Y / maxSideLength;
+				double sizeX = sz.X / maxSideLength;
+				double sizeY = sz.Y / maxSideLength;
 
-				double centerX = (1.0 - posX) / 2;
-				double centerY = (1.0 - posY) / 2;
+				double centerX = (1.0 - sizeX) / 2;
+				double centerY = (1.0 - sizeY) / 2;
 
 				m_placements.Add(new SpringyRectPlacement());
 
@@ -208,8 +206,8 @@ namespace SeadragonDeepZoom
 				m_placements[0].SceneNode.Drawable = imageDrawable;
 				m_placements[0].PosSpringX.SetCurrentAndTarget(centerX);
 				m_placements[0].PosSpringY.SetCurrentAndTarget(centerY);
-				m_placements[0].SizeSpringX.SetCurrentAndTarget(posX);
-				m_placements[0].SizeSpringY.SetCurrentAndTarget(posY);
+				m_placements[0].SizeSpringX.SetCurrentAndTarget(sizeX);
+				m_placements[0].SizeSpringY.SetCurrentAndTarget(sizeY);
 
 				Attach(sceneGraph,frameNode);
 			}
@@ -333,11 +331,9 @@ namespace SeadragonDeepZoom
 			foreach (SpringyRectPlacement p in m_placements)
 				p.update();
 
-			int i = 0;
 			foreach (MultiScaleSubImage item in m_subImageList)
 			{
 				item.Update();
-				i++;
 			}
 		}
 

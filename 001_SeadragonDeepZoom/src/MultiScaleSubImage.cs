@@ -88,7 +88,7 @@ namespace SeadragonDeepZoom
         {
             MultiScaleSubImage md = (MultiScaleSubImage)d;
             double newValue = (double)e.NewValue;
-            double x = 1.0f / newValue;
+            double x = 1.0 / newValue;
             double y = x / md.AspectRatio;
             md.m_placement.SizeSpringX.Target = x;
             md.m_placement.SizeSpringY.Target = y;

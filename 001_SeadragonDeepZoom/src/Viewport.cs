@@ -65,8 +65,7 @@ namespace SeadragonDeepZoom
             double logicalDistanceX = pixelDistanceX / m_size.X;
             double logicalDistanceY = pixelDistanceY / m_size.X;
 
-            Point ret = new Point(logicalDistanceX, logicalDistanceY);
-            return ret;
+            return new Point(logicalDistanceX, logicalDistanceY);
         }
         public DMatrix4D GetCameraTransform()
         {
@@ -103,8 +102,7 @@ namespace SeadragonDeepZoom
             double elementX = scaleAffectedPixelDistanceX * _zoomSpring.Current;
             double elementY = scaleAffectedPixelDistanceY * _zoomSpring.Current;
 
-            Point ret = new Point(elementX, elementY);
-            return ret;
+            return new Point(elementX, elementY);
         }
         void Pan(DPoint2D amount)
         {
