@@ -33,7 +33,7 @@ namespace WelteRio.Player
             StreamResourceInfo sri = null;
             try
             {
-                sri = Application.GetResourceStream(new Uri("scene.xml", UriKind.Relative));
+                sri = Application.GetResourceStream(new Uri(DeploymentFactory.SCENE_XML_FILENAME, UriKind.Relative));
             }
             catch
             {
@@ -68,7 +68,7 @@ namespace WelteRio.Player
             }
 
             //Scene archive foud, continue with initialization. 
-            var relative = new Uri("scene.xml", UriKind.Relative);
+            var relative = new Uri(DeploymentFactory.SCENE_XML_FILENAME, UriKind.Relative);
             var riForXMLInZip = new StreamResourceInfo(e.Result, null);
             var sriForXMLInZip = Application.GetResourceStream(riForXMLInZip, relative);
             e.Result.Close();
@@ -95,7 +95,7 @@ namespace WelteRio.Player
                 return;
 
             Ad ad = Ad.FromXaml(xaml, _initParams);
-            ad.MsiData.Source = DeploymentFactory.Manager.GetDeemZoomFileUri();
+            ad.MsiData.Source = DeploymentFactory.Manager.GetDeepZoomFileUri();
             this.RootVisual = ad.Viewer;
             ad.Viewer.Init(ad);
         }

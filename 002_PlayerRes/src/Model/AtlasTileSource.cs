@@ -13,8 +13,8 @@ namespace WelteRio.Player.Model
 
         protected override void GetTileLayers(int tileLevel, int tilePositionX, int tilePositionY, IList<object> tileImageLayerSources)
         {
-            string tileFan = string.Format("{0}/{1}_{2}.jpg", tileLevel, tilePositionX, tilePositionY);
-            Uri url = Utils.GetAbsoluteUrl(tileFan);
+            string tilePath = string.Format("{0}/{1}_{2}.jpg", tileLevel, tilePositionX, tilePositionY);
+            Uri url = Utils.GetAbsoluteUrl(tilePath);
             tileImageLayerSources.Add(url);
         }
     }

@@ -9,7 +9,7 @@ namespace WelteRio.Player.Model
     {
         Uri GetDataFileUri(string fileName);
         MultiScaleTileSource GetTileSource(MsiData msiData);
-        Uri GetDeemZoomFileUri();
+        Uri GetDeepZoomFileUri();
     }
 
     abstract class DeploymentManager : IDeploymentManager
@@ -25,7 +25,7 @@ namespace WelteRio.Player.Model
         public abstract Uri GetDataFileUri(string fileName);
         public abstract MultiScaleTileSource GetTileSource(MsiData msiData);
 
-        public Uri GetDeemZoomFileUri()
+        public Uri GetDeepZoomFileUri()
         {
             // The deep zoom metadata file (DZC) always adopts the data file's path.
             return GetDataFileUri(_dzcFileName);

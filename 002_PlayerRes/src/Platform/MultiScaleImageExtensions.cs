@@ -212,9 +212,9 @@ namespace WelteRio.Player.Platform
             /// </summary>
             public void ProgressChanged(DependencyPropertyChangedEventArgs e)
             {
-                var S = (double)e.NewValue; // simliar to duration, 0..S
+                var progress = (double)e.NewValue; // 0..1 over the animation's duration
 
-                double s = S * this.S; // real path made by viewport; in fact goes from 0 up to this.S; when finished it's equivalent to r1
+                double s = progress * S; // real path made by viewport; in fact goes from 0 up to S; when finished it's equivalent to r1
                 double moveUnit = _oldViewportWidth / (p * p) * Math.Cosh(r0) * Math.Tanh(p * s + r0) -
                                   _oldViewportWidth / (p * p) * Math.Sinh(r0) + u0;
                 double newCurrentSize = _oldViewportWidth * Math.Cosh(r0) / Math.Cosh(p * s + r0);

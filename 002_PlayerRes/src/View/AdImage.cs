@@ -199,11 +199,11 @@ namespace WelteRio.Player.View
 
             if (currentContainedInThis)
             {
-                bool thisConatinedInScreen = @this.BBox.Width > 0.8*r.Width ||
+                bool thisContainedInScreen = @this.BBox.Width > 0.8*r.Width ||
                                              @this.BBox.Height > 0.8*r.Height;
-                bool thatConatinedInScreen = that.BBox.Width > 0.8*r.Width ||
+                bool thatContainedInScreen = that.BBox.Width > 0.8*r.Width ||
                                              that.BBox.Height > 0.8*r.Height;
-                if (thatConatinedInScreen && !thisConatinedInScreen)
+                if (thatContainedInScreen && !thisContainedInScreen)
                     return true;
                 return Utils.Area(@this.BBox) > Utils.Area(that.BBox);
             }
@@ -215,11 +215,11 @@ namespace WelteRio.Player.View
             if (_currentRect == rect)
                 return true;
             Rect r = GetVisibleRect(true);
-            bool left = Math.Abs(rect.Width/r.Width - 1) < 0.01;
-            bool top = Math.Abs((rect.Y - r.Y) / r.Height) < 0.01;
-            bool right = Math.Abs(rect.Height / r.Height - 1) < 0.01;
-            bool centerX = Math.Abs((rect.X + rect.Width/2 - r.X - r.Width/2)/r.Width) < 0.01;
-            return (left && top) || (right && centerX);
+            bool sameWidth = Math.Abs(rect.Width/r.Width - 1) < 0.01;
+            bool sameTop = Math.Abs((rect.Y - r.Y) / r.Height) < 0.01;
+            bool sameHeight = Math.Abs(rect.Height / r.Height - 1) < 0.01;
+            bool sameCenterX = Math.Abs((rect.X + rect.Width/2 - r.X - r.Width/2)/r.Width) < 0.01;
+            return (sameWidth && sameTop) || (sameHeight && sameCenterX);
         }
 
         public AdItem NavigateUp()
@@ -329,14 +329,14 @@ namespace WelteRio.Player.View
             _currentRect = Rect.Empty;
             _currentItem = null;
 
-            Point ip;
-            double iw;
-            ZoomAboutLogicalPoint(zoomFactor, center, out iw, out ip);
+            Point imageOrigin;
+            double imageWidth;
+            ZoomAboutLogicalPoint(zoomFactor, center, out imageWidth, out imageOrigin);
 
-            if (iw > _maxViewportWidth)
+            if (imageWidth > _maxViewportWidth)
                 return;
 
-            ZoomAboutLogicalPointInverse(out zoomFactor, out center, iw, ip);
+            ZoomAboutLogicalPointInverse(out zoomFactor, out center, imageWidth, imageOrigin);
             _image.ZoomAboutLogicalPoint(zoomFactor, center.X, center.Y);
         }
 
@@ -366,12 +366,12 @@ namespace WelteRio.Player.View
             newActualSize.Height = newScreenSize.Height / (_image.ActualWidth / _image.ViewportWidth);
             Point p2 = Image2ExtendedImage(new Point(1, 1));
 
-            var screen2ForeignImageScale = new Size();
-            screen2ForeignImageScale.Width = _image.ActualWidth / _image.ViewportWidth;
-            screen2ForeignImageScale.Height = screen2ForeignImageScale.Width;
+            var screen2ImageScale = new Size();
+            screen2ImageScale.Width = _image.ActualWidth / _image.ViewportWidth;
+            screen2ImageScale.Height = screen2ImageScale.Width;
 
-            var min = new Point((-(_image.ActualWidth - newScreenSize.Width)) / screen2ForeignImageScale.Width,
-                                (-(_image.ActualHeight - newScreenSize.Height)) / screen2ForeignImageScale.Height);
+            var min = new Point((-(_image.ActualWidth - newScreenSize.Width)) / screen2ImageScale.Width,
+                                (-(_image.ActualHeight - newScreenSize.Height)) / screen2ImageScale.Height);
             var max = new Point(p2.X - newActualSize.Width,
                                 p2.Y - newActualSize.Height);
 
@@ -423,16 +423,16 @@ namespace WelteRio.Player.View
                 Rect currentRect = CurrentRect;
                 foreach (ObjectKeyFrame kf in tl.KeyFrames)
                 {
-                    var as1 = kf.Value as AdSlide;
-                    Rect bbox = as1.AdItem.BBox;
+                    var slide = kf.Value as AdSlide;
+                    Rect bbox = slide.AdItem.BBox;
                     Rect r = currentRect;
                     r.Intersect(bbox);
                     if (!r.IsEmpty)
                     {
-                        if (IsBetterNavigationTarget(as1.AdItem, bestNavigationSlide != null ? bestNavigationSlide.AdItem : null))
-                            bestNavigationSlide = as1;
-                        if (IsBetterParent(as1.AdItem, bestParentSlide != null ? bestParentSlide.AdItem : null))
-                            bestParentSlide = as1;
+                        if (IsBetterNavigationTarget(slide.AdItem, bestNavigationSlide != null ? bestNavigationSlide.AdItem : null))
+                            bestNavigationSlide = slide;
+                        if (IsBetterParent(slide.AdItem, bestParentSlide != null ? bestParentSlide.AdItem : null))
+                            bestParentSlide = slide;
                     }
                 }
                 AdSlide bestSlide = bestNavigationSlide ?? bestParentSlide;
@@ -451,10 +451,10 @@ namespace WelteRio.Player.View
             currentSlide = null;
             foreach (ObjectKeyFrame kf in timeLine.KeyFrames)
             {
-                var as1 = kf.Value as AdSlide;
-                if (IsCurrentlyDisplayed(as1.AdItem.BBox))
+                var slide = kf.Value as AdSlide;
+                if (IsCurrentlyDisplayed(slide.AdItem.BBox))
                 {
-                    currentSlide = as1;
+                    currentSlide = slide;
                     break;
                 }
             }

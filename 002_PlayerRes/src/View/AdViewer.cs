@@ -13,9 +13,9 @@ namespace WelteRio.Player.View
 {
     public sealed class AdViewer : Control
     {
-        // Using a DependencyProperty as the backing store for CurrentAdItem.  
+        // Using a DependencyProperty as the backing store for CurrentSlide.  
         // This enables animation, styling, binding, etc...
-        public static readonly DependencyProperty CurrentAdItemProperty =
+        public static readonly DependencyProperty CurrentSlideProperty =
             DependencyProperty.Register(
                 "CurrentSlide",
                 typeof(AdSlide),
@@ -210,12 +210,12 @@ namespace WelteRio.Player.View
         {
             get
             {
-                return (AdSlide)GetValue(CurrentAdItemProperty);
+                return (AdSlide)GetValue(CurrentSlideProperty);
             }
             set
             {
-                var oldValue = (AdSlide)GetValue(CurrentAdItemProperty);
-                SetValue(CurrentAdItemProperty, value);
+                var oldValue = (AdSlide)GetValue(CurrentSlideProperty);
+                SetValue(CurrentSlideProperty, value);
                 if (value == oldValue)
                 {
                     SetCurrentSlide(value);
@@ -258,8 +258,8 @@ namespace WelteRio.Player.View
             var slide = _image.ChooseNextSlide(_currentSlideshow, CurrentSlide, 1);
             var time = slide.KeyTime.TimeSpan;
             {
-                Nullable<TimeSpan> videoBeginTime = _currentSlideshow.Children[0].BeginTime;
-                if (videoBeginTime != null)
+                Nullable<TimeSpan> beginTime = _currentSlideshow.Children[0].BeginTime;
+                if (beginTime != null)
                 {
                     time += _currentSlideshow.Children[0].BeginTime.Value;
                 }
@@ -334,7 +334,7 @@ namespace WelteRio.Player.View
             }
         }
 
-        void OnMenuOpen(object slider, System.EventArgs args)
+        void OnMenuOpen(object sender, System.EventArgs args)
         {
             StopSlideShow();
         }
