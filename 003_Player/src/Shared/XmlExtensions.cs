@@ -87,7 +87,7 @@ namespace WelteRio.Shared
     // Returns an XmlnsPrefixAttribute that maps the prefix declared for the given CLR namespace to that namespace in the given assembly
     public static XmlnsPrefixAttribute BuildXamlNamespace(string clrNamespace, string assemblyName)
     {
-      var xmlNamespace = (string)null;
+      string xmlNamespace = null;
       foreach (XmlnsDefinitionAttribute def in Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(XmlnsDefinitionAttribute), true))
       {
         if (clrNamespace == def.ClrNamespace)

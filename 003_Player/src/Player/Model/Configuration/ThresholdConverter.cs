@@ -96,24 +96,24 @@ namespace WelteRio.Player.Model.Configuration
 
     public ConstraintType CompareTo(double partOf, double whole, double relativeToAbsolute)
     {
-      double partOfPercents;
+      double measured;
       switch (UnitType)
       {
         case ThresholdUnitType.Percents:
-          partOfPercents = 100 * partOf / whole;
+          measured = 100 * partOf / whole;
           break;
         case ThresholdUnitType.Pixels:
-          partOfPercents = partOf * relativeToAbsolute;
+          measured = partOf * relativeToAbsolute;
           break;
         default:
           throw new ArgumentOutOfRangeException();
       }
 
-      if (Value - Tolerance > partOfPercents)
+      if (Value - Tolerance > measured)
       {
         return ConstraintType.LessThan;
       }
-      if (Value + Tolerance < partOfPercents)
+      if (Value + Tolerance < measured)
       {
         return ConstraintType.GreaterThan;
       }
