@@ -261,7 +261,7 @@ namespace WelteRio.Player.View
                 Nullable<TimeSpan> beginTime = _currentSlideshow.Children[0].BeginTime;
                 if (beginTime != null)
                 {
-                    time += _currentSlideshow.Children[0].BeginTime.Value;
+                    time += beginTime.Value;
                 }
 
                 _currentSlideshow.Begin();
